@@ -1,0 +1,7 @@
+using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
+using ZALRIVO.PG5.Fupla.Services;
+using ZALRIVO.PG5.Fupla.Services.Helpers;
+
+namespace ZALRIVO.PG5.Fupla.Model.Core.SymbolHandling
+{
+}

@@ -1,0 +1,247 @@
+namespace ZALRIVO.PG5.Fupla.Services
+{
+    /// <summary>
+    /// Visibility of a symbol. The numeric value is the scope id stored in the symbol database.
+    /// </summary>
+    public enum SymbolScope
+    {
+        None = 0,
+        Local,
+        Global,
+        Public,
+        External,
+        EXTERN = External,
+        System,
+        Fupla,
+        Application,
+        Device,
+        Block,
+        Page,
+        Network,
+        Function,
+        Binary,
+        Const,
+        GROUPED
+    }
+
+    /// <summary>
+    /// Media type of a symbol. The symbol database stores it as its name.
+    /// </summary>
+    public enum SymbolMediaType
+    {
+        None = 0,
+        Unknown,
+        Ukn,
+        NotDefined,
+        INVALID,
+        BitInput,
+        BitOutput,
+        BitMarker,
+        WordInput,
+        WordOutput,
+        WordMarker,
+        Register,
+        Number,
+        Constant,
+        BOOL,
+        BBit,
+        BConst,
+        BSymbol,
+        BNetwork,
+        BNumber,
+        BError,
+        BEndianness,
+        DConst,
+        DSymbol,
+        FConst,
+        FSymbol,
+        LImm,
+        LSymbol,
+        Analog,
+        Channel,
+        Address,
+        Index,
+        Load,
+        LoopControl,
+        Label,
+        Jump,
+        Symbol,
+        SymbolPage,
+        Var,
+        MB,
+        TE,
+        NumInterface,
+        DynamicMemory,
+        BufferBoolean,
+        BufferNumeric,
+        BitTableDb,
+        IntTableDb,
+        FloatTableDb,
+        TextDb,
+        TextDbAnalog,
+        TextDbDigital,
+        MnemonicList,
+        MnemonicString,
+        Comment,
+        CommentBox
+    }
+
+    /// <summary>
+    /// Media type of a network: what its wires carry.
+    /// </summary>
+    public enum NetworkMediaType
+    {
+        None = 0,
+        Binary,
+        Analog,
+        Channel,
+        Address,
+        Normal,
+        Radio,
+        TwistedPair,
+        /// <summary>Matches every other media type.</summary>
+        UNKNOWN,
+        /// <summary>A media type that could not be read.</summary>
+        UNDEFINED,
+        /// <summary>No media type found for a network.</summary>
+        Undefined,
+        /// <summary>Takes the media type of the owner's dynamic type.</summary>
+        any
+    }
+
+    /// <summary>
+    /// Direction of a connection point or of a network with respect to the data flow.
+    /// </summary>
+    public enum NetworkIoType
+    {
+        None = 0,
+        Input,
+        Output,
+        OutputOutput,
+        InputActive,
+        InputPassive,
+        OuputActive,
+        OuputPassive,
+        InputFromLeft,
+        InputFromRight,
+        OutputToLeft,
+        OutputToRight,
+        PhysicalInput,
+        PhysicalOutput,
+        InputNetworkLabel,
+        OutputNetworkLabel,
+        NetworkLabelInput,
+        NetworkLabelOutput,
+        Source,
+        Destination,
+        DiIn,
+        DoOut,
+        Continuation,
+        Internal,
+        Shared,
+        Label,
+        Node,
+        UNKNOWN,
+        UNDEFINED,
+        Undefined
+    }
+
+    /// <summary>
+    /// Kind of a program block.
+    /// </summary>
+    public enum BlockType
+    {
+        Normal = 0,
+        COB,
+        FB,
+        PB,
+        XOB,
+        Function,
+        Interrupt,
+        Page,
+        Staircase,
+        Subroutine3X,
+        TimeSwitch
+    }
+
+    /// <summary>
+    /// Kind of a page. Several names stand for one kind: an ordinary page, the title page of a
+    /// group, and a page inside a group.
+    /// </summary>
+    public enum PageType
+    {
+        General = 0,
+        Visible = General,
+        Normal = General,
+        Classic = General,
+        Program = General,
+        BasicPage = General,
+        FirstPageInBlock = General,
+        Group = 1,
+        GroupTitle = Group,
+        Manex_Grouped = Group,
+        MacroContainer = 2,
+        GroupFirstPage = MacroContainer,
+        GroupSubtitle = 3,
+        RingAlarm,
+        Invisible,
+        Popup,
+        MacroContent,
+        MacroContentContainer,
+        NCC,
+        NCCChange
+    }
+
+    /// <summary>
+    /// Direction of a line segment. Each direction has several spellings of one value.
+    /// </summary>
+    public enum Direction
+    {
+        None = 0,
+        UNKNOWN = None,
+        Horizontal = 1,
+        HORIZONTAL = Horizontal,
+        East = Horizontal,
+        Vertical = 2,
+        VERTICAL = Vertical,
+        South = Vertical
+    }
+
+    /// <summary>
+    /// Way a line segment runs, on a grid whose Y grows downwards.
+    /// </summary>
+    public enum Way
+    {
+        Up = 0,
+        UP = Up,
+        Down,
+        Left,
+        Right
+    }
+
+    /// <summary>
+    /// Condition under which a block or page is disabled.
+    /// </summary>
+    public enum ConditionCode
+    {
+        None = 0
+    }
+
+    /// <summary>
+    /// Element connected at a point of a network definition.
+    /// </summary>
+    public enum NetworkConnectedElement
+    {
+        UNDEFINED = 0,
+        Feedback
+    }
+
+    /// <summary>
+    /// Attribute of a connection in a network definition.
+    /// </summary>
+    public enum NetworkConnectionAttribute
+    {
+        UNDEFINED = 0,
+        Inverted
+    }
+}

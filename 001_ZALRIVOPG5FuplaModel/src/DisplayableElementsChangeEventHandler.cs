@@ -6,6 +6,7 @@ namespace ZALRIVO.PG5.Fupla.Model
 	public enum ChangeType
 	{
 		Update = 0,
+		None = Update,
 		Add,
 		Delete,
 		GraphicUpdate

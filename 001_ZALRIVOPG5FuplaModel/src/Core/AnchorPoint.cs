@@ -12,7 +12,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 	/// Model element representing an anchor point
 	/// </summary>
 	[System.Diagnostics.DebuggerDisplay("AnchorPoint {(int)Id}: ({Position.X}, {Position.Y})")]
-	public class AnchorPoint : IConnectableModelElement
+	public class AnchorPoint : IConnectableModelElement, INetworkModelElement
 	{
 		#region Private members
 
@@ -337,7 +337,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 		/// </summary>
 		public ConnectionPoint ConnectionPoint
 		{
-			get { return ConnectionPoints.FindFirst(); }
+			get { return ConnectionPoints.FindFirst<ConnectionPoint>(); }
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 	/// Model element representing a construction point
 	/// </summary>
 	[System.Diagnostics.DebuggerDisplay("ConstructionPoint {(int)Id}: ({Position.X}, {Position.Y})")]
-	public class ConstructionPoint : IConnectableModelElement
+	public class ConstructionPoint : IConnectableModelElement, INetworkModelElement
 	{
 		#region Private members
 
@@ -349,7 +349,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 		{
 			// With the single connection point added by the constructor this is that point, unless
 			// it has been removed from the list.
-			get { return ConnectionPoints.FindFirst(); }
+			get { return ConnectionPoints.FindFirst<ConnectionPoint>(); }
 		}
 
 		/// <summary>

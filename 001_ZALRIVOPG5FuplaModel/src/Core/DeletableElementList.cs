@@ -8,7 +8,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
     /// List with soft deletion: items flagged IsDeleted stay stored but are hidden from the public
     /// enumerations and Count.
     /// </summary>
-    public class DeletableElementList<T>
+    public class DeletableElementList<T> : Services.IConnectableList
         where T : IDeletable
     {
         #region Private properties
@@ -72,6 +72,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public IEnumerable<T> EnumerateElements()
         {
             return ( from elt in _elements where ( ! elt.IsDeleted ) select elt );
+        }
+
+        System.Collections.IEnumerable Services.IConnectableList.EnumerateElements()
+        {
+            return EnumerateElements();
         }
 
         public IEnumerable<TT> EnumerateElements<TT>()

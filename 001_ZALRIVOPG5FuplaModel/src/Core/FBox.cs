@@ -14,7 +14,6 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 	using ZALRIVO.PG5.Fupla.Model.Core.Visitors;	
 	using ZALRIVO.PG5.Fupla.Model.Core.NetworkLabelHandling;
 	using ZALRIVO.PG5.Fupla.Model.Helpers;
-	using ZALRIVO.PG5.Fupla.Model.Core.Helpers;
 	using ZALRIVO.PG5.Fupla.Services;
 	using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 	using ZALRIVO.PG5.Fupla.Services.Helpers;
@@ -539,7 +538,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 				ny += ((iHeight == 2) && iSpace == 2) ? 3 : 1;
 
 				// a normal FBox is the union of a column of input and output points
-				ny += connPoint.Index * iSpace;
+				ny += (int)(connPoint.Index * iSpace);
 			}
 			return new Point(nx, ny);
 		}

@@ -1,18 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRIVO.PG5.Fupla.Model.Fup;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
 using ZALRIVO.PG5.Fupla.Model.Core.NetworkLabelHandling;
 using ZALRIVO.PG5.Fupla.Model.Helpers;
-using ZALRIVO.PG5.Fupla.Model.Core.Internal;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 
 namespace ZALRIVO.PG5.Fupla.Model.Core
 {
-    public class FuplaContainer : PropertyContainer, IFuplaContainer, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer
+    public class FuplaContainer : PropertyContainer, IFuplaContainer, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer, IModelElement
     {
         #region Private attributes
 

@@ -141,7 +141,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
       RegisterProperty(CorePropertyTag.CodePage, (id, obj) => fileHeader.CodePage = (int)obj, id => fileHeader.CodePage);
       RegisterProperty(CorePropertyTag.Version, (id, obj) => fileHeader.ModuleVersion = (string)obj, id => fileHeader.ModuleVersion);
       RegisterProperty(CorePropertyTag.Author, (id, obj) => fileHeader.Author = obj as string, id => fileHeader.Author);
-      ConnectEvents(this);
+      ConnectEvents((IPropertyContainer)this);
     }
 
     /// <summary>
@@ -398,6 +398,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
     public int CreateSymbol(SymbolInfo info)
     {
       return SymbolMgr.CreateSymbol(info);
+    }
+
+    public int CreateSymbolClone(SymbolInfo info)
+    {
+      return SymbolMgr.CreateSymbolClone(info);
     }
 
     public int CreateBlockSymbol(BlockType blockType, int blockValue, string comment)

@@ -1,5 +1,4 @@
 using ZALRIVO.PG5.Fupla.Services.ReportHandling;
-using ZALRIVO.SFC.Common;
 
 namespace ZALRIVO.PG5.Fupla.Model.Core
 {

@@ -10,7 +10,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 	/// This is the minimal interface of any element of the modeling framework
 	/// It allows to get an identifier and to update a specific "parent"
 	/// </summary>
-	public interface IModelElement : IElement, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer
+	public interface IModelElement : IElement, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer, IVisitableFuplaModel, System.IDisposable
 	{
 		#region Properties
 

@@ -17,7 +17,7 @@
   /// A 90 degrees segmentes represention of a plc-program network inter-connection.
   /// </summary>
   [DebuggerDisplay ( "Line {(int)Id}: {LinePath.Count} segments" )]
-  public class Line : IVectorized, IConnectedModelElement, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer
+  public class Line : IVectorized, IConnectedModelElement, INetworkModelElement, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer
   {
 
 #region members

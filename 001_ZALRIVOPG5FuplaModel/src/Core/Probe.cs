@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using ZALRIVO.PG5.Fupla.Model.Common;
 using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
 using ZALRIVO.PG5.Fupla.Model.Core.NetworkLabelHandling;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
@@ -15,7 +14,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 {
 	/// <summary> Représente une Sonde </summary>
 	[DebuggerDisplay("Probe {(int)Id}: ({Position.X}, {Position.Y})")]
-	public class Probe : PropertyContainer, ISurfaceModelElement
+	public class Probe : PropertyContainer, ISurfaceModelElement, IConnectedModelElement
 	{
 		/// <summary> Description du format d'affichage de la valeur </summary>
 		public DisplayFormat DisplayFormat { get; private set; }
@@ -113,6 +112,15 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 					_testPoint.Add( this );
 				}
 			}
+		}
+
+		/// <summary> Moves the probe from the given point to the new one; null when it is not on the given point </summary>
+		public ConnectionPoint ReplaceConnectionPoint( ConnectionPoint connectionPoint, ConnectionPoint newConnectionPoint )
+		{
+			if( TestPoint != connectionPoint )
+				return null;
+			TestPoint = newConnectionPoint;
+			return connectionPoint;
 		}
 
 		/// <summary> Retourne l'identifiant du réseau testé </summary>

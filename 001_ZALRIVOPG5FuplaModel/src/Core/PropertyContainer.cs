@@ -39,13 +39,13 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 		/// Registering a tag again replaces the previous accessors; without a predicate, only item
 		/// 0 counts as having the property.
 		/// </summary>
-		public void RegisterProperty(CorePropertyTag property, Action<ItemId, object> setValueDelegate, Func<ItemId, object> getValueDelegate, Func<ItemId, bool> hasPropertyDelegate = null)
+		public void RegisterProperty(CorePropertyTag property, Action<ItemId, object> setValue, Func<ItemId, object> getValue, Func<ItemId, bool> hasProperty = null)
 		{
 			// Remove any existing registered property
 			_propertyEntries.Remove(property);
 			
 			// Creates a new entry
-			PropertyEntry entry = new PropertyEntry(setValueDelegate, getValueDelegate, hasPropertyDelegate ?? defaultHasProperty);
+			PropertyEntry entry = new PropertyEntry(setValue, getValue, hasProperty ?? defaultHasProperty);
 			
 			//Puts it into the map
 			_propertyEntries.Add(property, entry);

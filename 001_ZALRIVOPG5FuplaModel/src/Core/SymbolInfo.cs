@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ElveRo.PG5.SymbolDB;
-using ElveRo.PG5.SymbolDB.Symbols;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.Helpers;
 

@@ -547,6 +547,21 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         /// <summary>
         /// Implements a part of the interface <see cref="ISymbolsManager"/>
         /// </summary>
+        public IEnumerable<SymbolInfo> EnumerateUsedSymbols(FuplaId elementId)
+        {
+            foreach (var symbol in _symbolReferences.Values.Where(symbol => symbol.IsReferencedBy(elementId)))
+            {
+                var info = GetSymbolInfo(symbol.SymbolId);
+                if (info != null)
+                {
+                    yield return info;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Implements a part of the interface <see cref="ISymbolsManager"/>
+        /// </summary>
         public IEnumerable<SymbolInfo> EnumerateUsedSymbolsIntersection(FuplaId elementId)
         {
             foreach (var symbol in _symbolReferences.Values)

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using ZALRIVO.PG5.Fupla.Model.Common;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

@@ -1,4 +1,3 @@
-using ZALRIVO.PG5.Fupla.Model.GraphicModels;
 using ZALRIVO.PG5.Fupla.Model.Helpers;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

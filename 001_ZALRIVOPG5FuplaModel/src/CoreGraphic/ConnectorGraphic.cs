@@ -1,7 +1,6 @@
 namespace ZALRIVO.PG5.Fupla.Model.CoreGraphic
 {
     using Core.IdAllocators;
-    using GraphicModels;
     using Helpers;
     using Services;
     using Services.BasicTypes;

@@ -1,4 +1,3 @@
-using bl_MVCclassLibrary;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 using ZALRIVO.PG5.Fupla.Services.Utils;
 

@@ -4,7 +4,6 @@ namespace ZALRIVO.PG5.Fupla.Model.CoreGraphic
     using System.Linq;
     using Core;
     using Core.IdAllocators;
-    using GraphicModels;
     using Helpers;
     using Libraries;
     using Services;

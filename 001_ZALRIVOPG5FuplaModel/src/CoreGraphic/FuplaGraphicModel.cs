@@ -471,11 +471,11 @@ namespace ZALRIVO.PG5.Fupla.Model.CoreGraphic
             {
                 // Segments that can be bridged stay in the range set from their left end to their
                 // right end. Any other event is checked against the segments currently in the set.
-                if (bridgeSweepEvent.IsLeftEndPoint && bridgeSweepEvent.EventType == BridgeEventType.CanBeBridged )
+                if (bridgeSweepEvent.IsLeftEndPoint && bridgeSweepEvent.EventType == EventType.HSegment )
                 {
                     range.Add(bridgeSweepEvent.Segment);
                 }
-                else if (!bridgeSweepEvent.IsLeftEndPoint && bridgeSweepEvent.EventType == BridgeEventType.CanBeBridged )
+                else if (!bridgeSweepEvent.IsLeftEndPoint && bridgeSweepEvent.EventType == EventType.HSegment )
                 {
                     range.Remove(bridgeSweepEvent.Segment);
                 }

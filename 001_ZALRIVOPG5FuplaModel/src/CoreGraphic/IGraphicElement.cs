@@ -1,4 +1,3 @@
-using bl_MVCclassLibrary;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

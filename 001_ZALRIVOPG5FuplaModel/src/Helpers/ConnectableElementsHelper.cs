@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core;
-using ZALRIVO.PG5.Fupla.Model.FBoxes;
 
 namespace ZALRIVO.PG5.Fupla.Model.Helpers
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Model.CoreGraphic;
 using ZALRIVO.PG5.Fupla.Services;
-using ZALRIVO.PG5.Fupla.Model.FBoxes;
 using System;
 using ZALRIVO.PG5.Fupla.Services.FBoxDefinition.Operands;
 

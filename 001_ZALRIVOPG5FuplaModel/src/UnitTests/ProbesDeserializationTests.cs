@@ -65,13 +65,13 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
         [Test]
         public void ProbesTest_Deserialization_FromProbeFile()
         {
-            FuplaFile fuplaFile = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes\Probes1.fup"), this);
+            FuplaFile fuplaFile = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes/Probes1.fup"), this);
             Assert.IsNotNull(fuplaFile);
 
             ProbeFileInfos probeFileInfos;
             // The probes come from the separate .prb file and are added to the already loaded
             // diagram, so the count is checked on fuplaFile, not on probeFileInfos.
-            FuplaModelService.LoadProbeFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes\Probes1.prb"), fuplaFile, out probeFileInfos, this);
+            FuplaModelService.LoadProbeFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes/Probes1.prb"), fuplaFile, out probeFileInfos, this);
             Assert.AreEqual(2, fuplaFile.EnumerateElements<Probe>().Count());
         }
 
@@ -80,7 +80,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
         {
             // Here the probes are stored inside the .fup file itself, so no probe file is loaded
             // and the same count of 2 must come from the diagram alone.
-            FuplaFile fuplaFile = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes\Probes2.fup"), this);
+            FuplaFile fuplaFile = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, @"Probes/Probes2.fup"), this);
             Assert.IsNotNull(fuplaFile);
             Assert.AreEqual(2, fuplaFile.EnumerateElements<Probe>().Count());
         }

@@ -57,7 +57,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		public void FuplaFile_EnumerateUsedSymbols()
 		{
 			// A null scope list counts the same as all three scopes: 859 + 1399 + 790 = 3048.
-			Assert.AreEqual(3048, _fupFile.EnumerateUsedSymbols(null).Count());	                    // no scopes
+			Assert.AreEqual(3048, _fupFile.EnumerateUsedSymbols((System.Collections.Generic.IEnumerable<SymbolScope>)null).Count());	                    // no scopes
 			Assert.AreEqual(3048, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application, SymbolScope.Device, SymbolScope.Page }).Count());   // all scopes
 			Assert.AreEqual(859, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application }).Count());		// only application scope
 			Assert.AreEqual(1399, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Device }).Count());				// only device scope

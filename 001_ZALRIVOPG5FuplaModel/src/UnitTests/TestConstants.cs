@@ -15,12 +15,12 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 
 		public static string MainTestsDirectory
 		{
-			get { return Path.Combine(SolutionDirectory, @"FuplaModel\UnitTests\TestData"); }
+			get { return Path.Combine(SolutionDirectory, @"FuplaModel/UnitTests/TestData"); }
 		}
 
 		public static string SymbolsTestsDirectory
 		{
-			get { return Path.Combine(SolutionDirectory, @"FuplaModel\UnitTests\TestData\Symbols"); }
+			get { return Path.Combine(SolutionDirectory, @"FuplaModel/UnitTests/TestData/Symbols"); }
 		}
 	}
 }

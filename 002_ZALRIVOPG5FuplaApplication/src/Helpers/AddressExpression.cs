@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ElveRo.PG5.SymbolDB.Symbols;
 using ElveRo.PG5.SymbolDB;
 
 namespace ZALRIVO.PG5.Fupla.Application.Helpers

@@ -1,6 +1,5 @@
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
-using ZALRIVO.PG5.Fupla.Model.Converters;
 using ZALRIVO.PG5.Fupla.Model.Helpers;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

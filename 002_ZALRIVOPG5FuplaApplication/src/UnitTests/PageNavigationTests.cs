@@ -6,9 +6,6 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 using ZALRIVO.PG5.Fupla.Model.Core;
-using ZALRIVO.PG5.Fupla.Model.Core.FuplaConnections;
-using ZALRIVO.PG5.Fupla.Model.Core.FuplaConnections.FuplaConnectionPoints;
-using ZALRIVO.PG5.Fupla.Model.Core.FuplaLibraries;
 using ZALRIVO.PG5.Fupla.Application.NavigationModel;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

@@ -8,6 +8,6 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     /// Relative path, resolved against the test run's working directory. The tests only find their
     /// data when run from the expected folder.
     /// </summary>
-    public const String MainTestsDirectory = @"..\SFupU2014\FuplaApplication\UnitTests\TestData";
+    public const String MainTestsDirectory = @"FuplaApplication/UnitTests/TestData";
   }
 }

@@ -17,6 +17,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.IdAllocators
         private static int _nextItemId = 1;
         private static readonly object _classLock = new object();
 
+        /// <summary>
+        /// The id 0, standing for no item: the container as a whole.
+        /// </summary>
+        public static ItemId Invalid { get { return new ItemId( 0 ); } }
+
         #region Constructors
         public ItemId()
         {

@@ -14,6 +14,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.IdAllocators
 		
 		private int _id;
 
+		/// <summary>
+		/// The id 0 of unlabelled networks.
+		/// </summary>
+		public static LabelId NONE { get { return new LabelId(0); } }
+
 		static LabelId()
 		{
 			_classLock = new object();

@@ -5,6 +5,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Serialization
     using System.Linq;
     using System.Text;
     using Reports;
+    using IdAllocators;
     using ZALRIVO.PG5.Fupla.Services;
     using ZALRIVO.PG5.Fupla.Services.BasicTypes;
     using ZALRIVO.PG5.Fupla.Services.Helpers;

@@ -1,5 +1,3 @@
-using ZALRIVO.PG5.Fupla.Model.Common;
-using ZALRIVO.PG5.Fupla.Model.Properties;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 using ZALRIVO.PG5.Fupla.Services.ReportHandling;

@@ -2,7 +2,6 @@ using ZALRIVO.PG5.Fupla.Model.CoreGraphic;
 using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
 using ZALRIVO.PG5.Fupla.Model.Core.SymbolHandling;
-using ZALRIVO.PG5.Fupla.Model.FBoxModel;
 using ZALRIVO.PG5.Fupla.Model.Core.NetworkLabelHandling;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;

@@ -8,7 +8,6 @@ using ZALRIVO.PG5.Fupla.Services.Serialization;
 using ZALRIVO.PG5.Fupla.Services.Helpers;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
 
-using ZALRIVO.SFC.Common;
 using ElveRo.PG5.Importer;
 
 namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors

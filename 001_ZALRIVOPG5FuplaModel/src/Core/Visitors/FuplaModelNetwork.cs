@@ -1,6 +1,5 @@
 using ZALRIVO.PG5.Fupla.Model.Core.NetworkLabelHandling;
 using ZALRIVO.PG5.Fupla.Model.Core.Serialization;
-using ZALRIVO.PG5.Fupla.Model.FBoxModel;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 using ZALRIVO.PG5.Fupla.Services.Reporting;
@@ -14,6 +13,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
 	internal enum EventType
 	{
 		HSegment = 0,
+		Segment = HSegment,
 		VSegment = 1,
 		NetworkPoint = 2,
 		ConnectionPoint = 3
@@ -25,6 +25,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
 	internal enum PrbSweepEventType
 	{
 		NetworkConnectionPoint = 0,
+		ConnectionPoint = NetworkConnectionPoint,
 		NetworkHSegment = 1,
 		NetworkVSegment = 2,
 		Probe = 3

@@ -15,8 +15,6 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
     using ZALRIVO.PG5.Fupla.Services.ReportHandling;
     using ZALRIVO.PG5.Fupla.Services.Serialization;
 
-    using SRMDB.Database;
-    using SRMDB.Symbols;
 
     using FuplaServices = ZALRIVO.PG5.Fupla.Services;
 

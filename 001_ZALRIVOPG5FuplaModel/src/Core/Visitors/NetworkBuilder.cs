@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core.Reports;
 using ZALRIVO.PG5.Fupla.Model.Helpers;
-using ZALRIVO.PG5.Fupla.Model.Inspections;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 using ZALRIVO.PG5.Fupla.Services.CoreServices;

@@ -1,5 +1,4 @@
 using ZALRIVO.PG5.Fupla.Model.CoreGraphic;
-using ZALRIVO.PG5.Fupla.Model.FBoxModel;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 using ZALRIVO.PG5.Fupla.Services.Helpers;
 using ZALRIVO.PG5.Fupla.Services.Utils;

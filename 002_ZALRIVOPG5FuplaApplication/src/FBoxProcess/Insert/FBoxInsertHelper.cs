@@ -10,7 +10,6 @@ using ZALRIVO.PG5.Fupla.Router.Model;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 
-using SFBoxLib52;
 using Helpers = ZALRIVO.PG5.Fupla.Application.Helpers;
 using Actions = ZALRIVO.PG5.Fupla.Application.Actions;
 using ElementLocator = ZALRIVO.PG5.Fupla.Application.CollisionHandling.FuplaElementLocator;

@@ -1591,7 +1591,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         /// Single-id form of DeleteElements. It marks or restores the element and sends a delete or
         /// add notification accordingly.
         /// </summary>
-        public bool DeleteElement(FuplaId eltId, IEnumerable<SymbolScope> deletedScopes, bool delete = true)
+        public bool DeleteElement(FuplaId eltId, IEnumerable<SymbolScope> deletedScopes = null, bool delete = true)
         {
             if (eltId == null)
                 return false;

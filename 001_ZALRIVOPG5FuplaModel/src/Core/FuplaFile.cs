@@ -251,7 +251,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
       return propEltContainer.HasProperty(property, itemId);
     }
 
-    public bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements)
+    public bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements = true)
     {
       IModelElement elt = GetElement(eltId);
       if(elt == null) return false;

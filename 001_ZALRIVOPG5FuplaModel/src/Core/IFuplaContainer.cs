@@ -95,7 +95,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 		/// </summary>
 		bool DeleteElements(IEnumerable<FuplaId> eltIds, IEnumerable<SymbolScope> deletedScopes, bool delete = true);
 		
-		bool DeleteElement(FuplaId eltId, IEnumerable<SymbolScope> deletedScopes, bool delete = true);
+		bool DeleteElement(FuplaId eltId, IEnumerable<SymbolScope> deletedScopes = null, bool delete = true);
 
 		/// <summary>
 		/// Returns the previous mode so a caller can restore it after a batch update.

@@ -22,7 +22,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 		/// <summary>
 		/// When shiftChildElements is false only the element itself moves.
 		/// </summary>
-		bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements);
+		bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements = true);
 
 		bool UpdateLinePath(FuplaId lineId, IEnumerable<Point> points);
 

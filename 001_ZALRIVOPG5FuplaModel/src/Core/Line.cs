@@ -187,7 +187,7 @@
 #endregion
 
 
-   public void Delete(bool delete, IEnumerable<SymbolScope> deletedScopes)
+   public void Delete(bool delete, IEnumerable<SymbolScope> deletedScopes = null)
    {
     IsDeleted = delete;
    }

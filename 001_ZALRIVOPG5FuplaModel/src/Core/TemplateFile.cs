@@ -513,7 +513,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
             return container.HasProperty(property, itemId);
         }
 
-        public bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements)
+        public bool ShiftPosition(FuplaId eltId, Point offset, bool shiftChildElements = true)
         {
             var element = GetElement(eltId);
             if (element == null)

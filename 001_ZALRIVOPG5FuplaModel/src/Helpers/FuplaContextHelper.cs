@@ -18,7 +18,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
         /// <param name="model">Modèle fupla</param>
         /// <param name="eltId">Id de l'élément dont on souhaite récupérer le bloc de code</param>
         /// <returns>Le bloc contenant l'élément s'il est défini</returns>
-        public static FuplaBlock GetElementBlock(IFuplaContainer model, FuplaId eltId)
+        public static FuplaBlock GetElementBlock(this IFuplaContainer model, FuplaId eltId)
         {
             if (eltId == null)
                 return null;
@@ -72,7 +72,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
         /// <param name="model">Modèle fupla</param>
         /// <param name="eltId">Id de l'élément dont on souhaite récupérer la page de code</param>
         /// <returns>La page contenant l'élément s'il est défini</returns>
-        public static FuplaPage GetElementPage(IFuplaContainer model, FuplaId eltId)
+        public static FuplaPage GetElementPage(this IFuplaContainer model, FuplaId eltId)
         {
             if (eltId == null)
                 return null;

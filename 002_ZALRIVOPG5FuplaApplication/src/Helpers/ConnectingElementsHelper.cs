@@ -408,7 +408,7 @@ return connectorsOnRightSide.Select(connector => connector.ConnectionPoint).Exce
             foreach (ConnectionPoint connPoint in freeConnectionPoints)
             {
                 Rect connectorRect = new Rect(connectorPositionX, connPoint.Position.Y, connectorSize.Width, connectorSize.Height);
-                if (!elementLocator.HasCollision(connectorRect, CollisionLayer.FuplaModel))
+                if (!elementLocator.HasCollision(connectorRect, CollisionLayer.Layer0))
                 {
                     connectorsToGenerate.Add(new Point(closestSide, connPoint.Position.Y));
                 }
@@ -507,7 +507,7 @@ return connectorsOnRightSide.Select(connector => connector.ConnectionPoint).Exce
                         Point newConnectorPosition = new Point(connPoint.Position.X + (isInputLine ? (isInputConnPoint ? -DEFAULT_VERTICAL_CONNECTOR_DISTANCE : DEFAULT_VERTICAL_CONNECTOR_DISTANCE) : 0), connPoint.Position.Y);
                         var connectorRect = ConnectorInstanciationHelper.GetConnectorRect(newConnectorPosition, connectorSize.Width, connectorSize.Height,
                             isInputConnPoint);
-                        if (!elementLocator.HasCollision(connectorRect, CollisionLayer.FuplaModel))
+                        if (!elementLocator.HasCollision(connectorRect, CollisionLayer.Layer0))
                         {
                             matchingPoints.Add(
                                 new Tuple<Point, ConnectionPoint, SymbolInfo>(newConnectorPosition, connPoint, enumSym.Current));
@@ -595,7 +595,7 @@ return connectorsOnRightSide.Select(connector => connector.ConnectionPoint).Exce
                 bool isOutput = useOutputConnectors;
 
                 var probeConnectorRect = ConnectorInstanciationHelper.GetConnectorRect(new Point(fromPosition.X, probeY), connectorSize.Width, connectorSize.Height, useOutputConnectors);
-                IModelElement collidedEl = elementLocator.EnumerateCollisions(probeConnectorRect, CollisionLayer.FuplaModel).FirstOrDefault();
+                IModelElement collidedEl = elementLocator.EnumerateCollisions(probeConnectorRect, CollisionLayer.Layer0).FirstOrDefault();
                 if (collidedEl != null)
                 {
                     if (!(collidedEl is Connector))

@@ -53,7 +53,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             {
                 Point pos = new Point(from.X, currTop);
                 var rect = GetConnectorRect(pos, connectorSize.Width, 0, outputConn);
-                if (!locator.HasCollision(rect, CollisionLayer.Connector))
+                if (!locator.HasCollision(rect, CollisionLayer.Layer0))
                     res.Add(pos);
 
                 // Advance even after a collision, so blocked slots are skipped rather than

@@ -576,7 +576,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 
                     // Symbol-id properties are turned into the symbol's name. An id of 0, an
                     // unknown symbol or an empty name gives null, so the field is skipped.
-                    if (tag == CorePropertyTag.SymId)
+                    if (tag == CorePropertyTag.Symbol)
                     {
                         if (value is int)
                         {
@@ -679,26 +679,26 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         /// </summary>
         public static Dictionary<FindOptions.FindIn, CorePropertyTag> CoreValues = new Dictionary<FindOptions.FindIn, CorePropertyTag>
         {
-            { FindOptions.FindIn.FBoxName, CorePropertyTag.Label },
-            { FindOptions.FindIn.FBoxReference, CorePropertyTag.AlPlBt },
+            { FindOptions.FindIn.FBoxName, CorePropertyTag.Name },
+            { FindOptions.FindIn.FBoxReference, CorePropertyTag.ReferencedFBoxName },
             { FindOptions.FindIn.FBoxComment, CorePropertyTag.Comment },
-            { FindOptions.FindIn.FBoxStatic, CorePropertyTag.SymId },
-            { FindOptions.FindIn.FBoxCSym, CorePropertyTag.SymId },
-            { FindOptions.FindIn.FBoxAdjustValue, CorePropertyTag.Value },
+            { FindOptions.FindIn.FBoxStatic, CorePropertyTag.Symbol },
+            { FindOptions.FindIn.FBoxCSym, CorePropertyTag.Symbol },
+            { FindOptions.FindIn.FBoxAdjustValue, CorePropertyTag.AdjustParams },
 
-            { FindOptions.FindIn.PageName, CorePropertyTag.Label },
+            { FindOptions.FindIn.PageName, CorePropertyTag.Name },
             { FindOptions.FindIn.PageComment, CorePropertyTag.Description },
             { FindOptions.FindIn.PageDesc, CorePropertyTag.Text },
             { FindOptions.FindIn.PageSymbol, CorePropertyTag.Symbol },
 
-            { FindOptions.FindIn.BlockName, CorePropertyTag.Label },
-            { FindOptions.FindIn.BlockValue, CorePropertyTag.Function },
+            { FindOptions.FindIn.BlockName, CorePropertyTag.Name },
+            { FindOptions.FindIn.BlockValue, CorePropertyTag.BlockValue },
             { FindOptions.FindIn.BlockComment, CorePropertyTag.Description },
             { FindOptions.FindIn.BlockSymbol, CorePropertyTag.Symbol },
 
-            { FindOptions.FindIn.Connector, CorePropertyTag.SymId },
+            { FindOptions.FindIn.Connector, CorePropertyTag.Symbol },
 
-            { FindOptions.FindIn.Comment, CorePropertyTag.CommentValue },
+            { FindOptions.FindIn.Comment, CorePropertyTag.Text },
         };
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             }
 
             // Check for a dangling part
-            if (fromPart.ElementType == LogicalElement.DanglingPart)
+            if (fromPart.ElementType == LogicalElement.None)
             {
                 // A dangling part gets no I/O or media check here.
                 if (toPart.ElementType == LogicalElement.Line || toPart.ElementType == LogicalElement.FreeConnectionPoint)

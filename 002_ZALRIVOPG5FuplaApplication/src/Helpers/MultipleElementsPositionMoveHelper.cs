@@ -109,7 +109,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                 var locator = new FuplaElementLocator(page);
                 // Only the bounding rectangles of connectable elements are tested, each at its
                 // target position (current rect plus offset).
-                var collidingElts = locator.EnumerateOverlaps(connectableElements.Select(ce => ce.BoundingRect.OffsetRect(offset)).ToList(), CollisionLayer.Undefined, OverlappingDetectionMode.OverlappingPoint, collisionControlExcludedElts);
+                var collidingElts = locator.EnumerateOverlaps(connectableElements.Select(ce => ce.BoundingRect.OffsetRect(offset)).ToList(), CollisionLayer.Layer0, OverlappingDetectionMode.OverlappingPoint, collisionControlExcludedElts);
 
                 // 2.a Networks and lines to reroute
                 // For all elements that collide with one of the moved elements:

@@ -116,9 +116,9 @@ namespace ZALRIVO.PG5.Fupla.Application.Migration
 					dictionary.Add(item2.Id, symbolInfo.Id);
 				}
 			}
-			((ZALRIVO.PG5.Fupla.Model.Core.IFuplaContainer)model).EnableEvents(ZALRIVO.PG5.Fupla.Model.Core.EventsMode.LockAlwaysExcludeBulk);
+			((ZALRIVO.PG5.Fupla.Model.Core.IFuplaContainer)model).EnableEvents(ZALRIVO.PG5.Fupla.Model.Core.EventsMode.Suspend);
 			((ZALRIVO.PG5.Fupla.Model.ISymbolsContainer)model).UpdateSymbolId(dictionary);
-			((ZALRIVO.PG5.Fupla.Model.Core.IFuplaContainer)model).EnableEvents(ZALRIVO.PG5.Fupla.Model.Core.EventsMode.AlwaysSendEvents);
+			((ZALRIVO.PG5.Fupla.Model.Core.IFuplaContainer)model).EnableEvents(ZALRIVO.PG5.Fupla.Model.Core.EventsMode.Emit);
 		}
 
 		private static string normalizeType(ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo symbol)

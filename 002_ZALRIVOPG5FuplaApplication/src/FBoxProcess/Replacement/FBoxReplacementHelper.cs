@@ -97,14 +97,14 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Replacement
                 if (encapsulatedBlock != null)
                 {
                     // Valid -> Store data
-                    newFBox.SetPropertyValue(CorePropertyTag.UserVariableName, encapsulatedBlock.UserDefinedName);
+                    newFBox.SetPropertyValue(CorePropertyTag.Name, encapsulatedBlock.UserDefinedName);
                     newFBox.SetPropertyValue(CorePropertyTag.ReferencedFBoxName, encapsulatedBlock.ReferencedFBoxName);
                 }
                 else
                 {
                     // Invalid -> Restore
                     newFBox.StretchValue = storedStretchValue;
-                    newFBox.SetPropertyValue(CorePropertyTag.UserVariableName, null);
+                    newFBox.SetPropertyValue(CorePropertyTag.Name, null);
                     newFBox.SetPropertyValue(CorePropertyTag.ReferencedFBoxName, null);
                 }
 
@@ -141,7 +141,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Replacement
 
             // The original block is excluded from the overlap search. It always overlaps its own
             // replacement and is handled separately.
-            var colliding = fuplaElementLocator.EnumerateOverlaps(new List<Rect> { newFBox.BoundingRect }, CollisionLayer.MainLayer, OverlappingDetectionMode.OverlappingPoint, new List<FuplaId> { fboxId }).ToList();
+            var colliding = fuplaElementLocator.EnumerateOverlaps(new List<Rect> { newFBox.BoundingRect }, CollisionLayer.Layer0, OverlappingDetectionMode.OverlappingPoint, new List<FuplaId> { fboxId }).ToList();
 
 
             // We are going to delete the elements colliding with the block
@@ -223,7 +223,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Replacement
             // the original's identity only when the replacement has completed.
             if (result == GridProcessStatus.Success)
             {
-                newFBox.SetPropertyValue(CorePropertyTag.UserVariableName, original.UserDefinedName);
+                newFBox.SetPropertyValue(CorePropertyTag.Name, original.UserDefinedName);
                 newFBox.SetPropertyValue(CorePropertyTag.UserComment, original.UserComment);
                 newFBox.SetPropertyValue(CorePropertyTag.ReferencedFBoxName, original.ReferencedFBoxName);
             }

@@ -95,7 +95,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Stretch
                 // Searched only when growing, since only then can the larger bounding rectangle
                 // cover other elements. The block itself is excluded from the search.
                 var locator = new FuplaElementLocator(page);
-                var elementsInStretchSpace = locator.EnumerateOverlaps(new List<Rect> { fbox.BoundingRect }, CollisionLayer.Graphics, OverlappingDetectionMode.OverlappingPoint,
+                var elementsInStretchSpace = locator.EnumerateOverlaps(new List<Rect> { fbox.BoundingRect }, CollisionLayer.Layer0, OverlappingDetectionMode.OverlappingPoint,
                     new List<FuplaId> { fbox.Id }).ToList();
 
                 // check if any element has been captured in the stretch space to report it to the caller

@@ -171,14 +171,14 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Update
             // Inputs are routed first, and outputs only if every input routed OK. So the status
             // reported is the first failure.
             var result = FBoxIoReplacementHelper.UpdateConnectionPoints(model, inputConnectionPoints, newFbox.ConnectionPoints.EnumerateElements<InputConnectionPoint>(), modelActionInfos);
-            if (result == GridProcessStatus.OK)
+            if (result == GridProcessStatus.Success)
             {
                 result = FBoxIoReplacementHelper.UpdateConnectionPoints(model, outputConnectionPoints, newFbox.ConnectionPoints.EnumerateElements<OutputConnectionPoint>(), modelActionInfos);
             }
 
             // CannotRoute maps to CannotFindRoute. Every other non-OK status is reported as a
             // connection point mismatch.
-            if (result != GridProcessStatus.OK)
+            if (result != GridProcessStatus.Success)
             {
                 switch (result)
                 {

@@ -74,8 +74,8 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Update
 
                 foreach (FBoxTypeComparisonStatus status in System.Enum.GetValues(this.TypeComparisonStatus.GetType()))
                 {
-                    // HasFlag is true for a zero-valued member, so Unknown is excluded explicitly.
-                    if (status != FBoxTypeComparisonStatus.Unknown && this.TypeComparisonStatus.HasFlag(status))
+                    // HasFlag is true for a zero-valued member, so None is excluded explicitly.
+                    if (status != FBoxTypeComparisonStatus.None && this.TypeComparisonStatus.HasFlag(status))
                     {
                         if (sb.Length == 0)
                         {

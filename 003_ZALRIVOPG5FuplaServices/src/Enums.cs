@@ -110,37 +110,39 @@ namespace ZALRIVO.PG5.Fupla.Services
     }
 
     /// <summary>
-    /// Direction of a connection point or of a network with respect to the data flow.
+    /// Direction of a connection point or of a network with respect to the data flow, seen from
+    /// the point: an output drives its network, an input is driven. A connector's point has the
+    /// kind of its connector (symbol or network label) under several names.
     /// </summary>
     public enum NetworkIoType
     {
         None = 0,
         Input,
+        PhysicalInput = Input,
+        InputFromLeft = Input,
         Output,
+        PhysicalOutput = Output,
+        OutputToRight = Output,
+        Label,
+        NetworkLabelInput = Label,
+        InputNetworkLabel = Label,
+        InputFromRight = Label,
+        Internal = Label,
+        Node,
+        NetworkLabelOutput = Node,
+        OutputNetworkLabel = Node,
+        OutputToLeft = Node,
+        Shared = Node,
         OutputOutput,
         InputActive,
         InputPassive,
         OuputActive,
         OuputPassive,
-        InputFromLeft,
-        InputFromRight,
-        OutputToLeft,
-        OutputToRight,
-        PhysicalInput,
-        PhysicalOutput,
-        InputNetworkLabel,
-        OutputNetworkLabel,
-        NetworkLabelInput,
-        NetworkLabelOutput,
         Source,
         Destination,
         DiIn,
         DoOut,
         Continuation,
-        Internal,
-        Shared,
-        Label,
-        Node,
         UNKNOWN,
         UNDEFINED,
         Undefined

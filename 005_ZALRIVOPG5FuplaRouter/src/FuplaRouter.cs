@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core;
-using ZALRIVO.PG5.Fupla.Model.Helpers;
 using ZALRIVO.PG5.Fupla.Router.Model;
 using ZALRIVO.PG5.Fupla.Services;
 using ZALRIVO.PG5.Fupla.Services.BasicTypes;
@@ -66,7 +65,7 @@ namespace ZALRIVO.PG5.Fupla.Router
         /// Routes again each of the given lines between its two connection points. The given lines
         /// are ignored as obstacles, since they are to be replaced by the result.
         /// </summary>
-        /// <param name="lines">Lines of the page to route again</param>
+        /// <param name="lines">Lines of the page to route again; null entries are skipped</param>
         /// <returns>The new lines grouped by network, or null if a line cannot be routed</returns>
         public IEnumerable<RoutedNetwork> RouteLines(IEnumerable<Line> lines)
         {
@@ -78,11 +77,12 @@ namespace ZALRIVO.PG5.Fupla.Router
         /// of the result join the very connection points of the definitions and of the lines.
         /// </summary>
         /// <param name="newLines">Connections to draw</param>
-        /// <param name="existingLinesToRoute">Lines of the page to route again, ignored as obstacles</param>
+        /// <param name="existingLinesToRoute">Lines of the page to route again, ignored as obstacles;
+        /// null entries (lines looked up by id that are no longer in the model) are skipped</param>
         /// <returns>The new lines grouped by network, or null if a connection cannot be routed</returns>
         public IEnumerable<RoutedNetwork> RouteNewLines(IEnumerable<LineDefinition> newLines, IEnumerable<Line> existingLinesToRoute)
         {
-            var lines = existingLinesToRoute.Distinct().ToList();
+            var lines = existingLinesToRoute.Where(line => line != null).Distinct().ToList();
             var connections = newLines
                 .Concat(lines.Select(line => new LineDefinition(line.NetworkId, line.ConnectionStart, line.ConnectionEnd)))
                 .OrderBy(definition => distance(definition.ConnectionStart.Position, definition.ConnectionEnd.Position))
@@ -97,8 +97,9 @@ namespace ZALRIVO.PG5.Fupla.Router
         /// its lines (other than anchor points), with new anchor points where it branches. The
         /// current lines and anchor points of these networks are ignored, since the result replaces them.
         /// </summary>
-        /// <param name="networkIds">Ids of the networks to route; ids of no network on the page are skipped</param>
-        /// <returns>The wiring of each network, or null if a network cannot be routed</returns>
+        /// <param name="networkIds">Ids of the networks to route</param>
+        /// <returns>The wiring of each network, or null if a network cannot be routed. Ids of no
+        /// network on the page and networks of less than two such points get no entry.</returns>
         public IEnumerable<RoutedNetwork> RouteNetworks(IEnumerable<FuplaId> networkIds)
         {
             var networks = networkIds
@@ -156,7 +157,8 @@ namespace ZALRIVO.PG5.Fupla.Router
         /// <summary>
         /// Routes one connection between its two points.
         /// </summary>
-        private static bool routeConnection(RoutingGrid grid, LineDefinition connection, List<WirePath> paths, Dictionary<int, List<AnchorPoint>> anchorsByNetwork)
+        private static bool routeConnection(RoutingGrid grid, LineDefinition connection, List<WirePath> paths,
+            Dictionary<int, List<AnchorPoint>> anchorsByNetwork)
         {
             List<Point> nodes = grid.FindPath(connection.ConnectionStart.Position, new HashSet<Point> { connection.ConnectionEnd.Position });
             if (nodes == null)
@@ -199,7 +201,8 @@ namespace ZALRIVO.PG5.Fupla.Router
         /// to the tree, through the nearest node of the tree. A join on the middle of a path splits
         /// it at a new anchor point.
         /// </summary>
-        private static bool routeTree(RoutingGrid grid, Network network, List<WirePath> paths, Dictionary<int, List<AnchorPoint>> anchorsByNetwork)
+        private static bool routeTree(RoutingGrid grid, Network network, List<WirePath> paths,
+            Dictionary<int, List<AnchorPoint>> anchorsByNetwork)
         {
             var terminals = terminalsOf(network).OrderBy(connectionPoint => connectionPoint.IsOutput ? 0 : 1).ToList();
             if (terminals.Count < 2)

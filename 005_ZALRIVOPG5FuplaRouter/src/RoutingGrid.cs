@@ -6,9 +6,9 @@ namespace ZALRIVO.PG5.Fupla.Router
 {
     /// <summary>
     /// The nodes of a page grid, from (0, 0) to (width, height) included, with what lies on them:
-    /// blocked nodes (element bodies and points), connection points still to join and the wires of lines already
-    /// drawn. Paths are searched with Dijkstra's algorithm on (node, direction of arrival), so that
-    /// bends cost a little more than straight steps.
+    /// blocked nodes (element bodies and points), connection points still to join and the wires of
+    /// the lines already drawn. Paths are searched with Dijkstra's algorithm on (node, direction of
+    /// arrival), so that bends cost a little more than straight steps.
     /// </summary>
     internal class RoutingGrid
     {

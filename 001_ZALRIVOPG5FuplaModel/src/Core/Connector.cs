@@ -13,7 +13,7 @@ using ZALRIVO.PG5.Fupla.Services.Helpers;
 namespace ZALRIVO.PG5.Fupla.Model.Core
 {
     [DebuggerDisplay("Connector {(int)Id}: at ({Position.X}, {Position.Y})")]
-    public class Connector : FuplaContainer, IConnectableModelElement
+    public class Connector : FuplaContainer, IConnectableModelElement, IDeletable
     {
         private const int MaxConnectedElements = 1;
 
@@ -187,7 +187,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         {
             _symbolMgr = symbolMgr;
             this.networkLabelMgr = networkLabelMgr;
-            ConnectionPoints.Add(new ConnectionPoint(this, MaxConnectedElements, NetworkMediaType.None, ioType,
+            ConnectionPoints.Add(new ConnectionPoint(this, MaxConnectedElements, NetworkMediaType.UNKNOWN, ioType,
                 true, false, true));
             Position = position;
             // the linked element (symbol or network label) to display

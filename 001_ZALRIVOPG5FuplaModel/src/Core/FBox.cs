@@ -1543,6 +1543,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 
 				// User comment
 				fbox.UserComment = keyValues.GetString("uComment");
+				fbox.UserDefinedName = keyValues.GetString(STR_KEY_UNAME);
+				fbox.ReferencedFBoxName = keyValues.GetString(STR_KEY_REF);
 
 				FBoxType fboxType = fbox.GetFBoxType();
 				_fboxTypeFormatter.Deserialize(fboxTypeSectionName, keyValues, fboxType, context);

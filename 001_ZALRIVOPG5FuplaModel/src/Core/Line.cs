@@ -725,7 +725,7 @@
       // A sideways move of the point needs a perpendicular jog. At the start end it is inserted
       // before the end segment with the opposite sign, and at the end it is appended after the
       // segment with the offset's own sign. For example an end point moved by (0,2) on a
-      // horizontal end segment appends Up 2.
+      // horizontal end segment appends Down 2.
       correctOffset = isConnectionStart ? new Point () - connPointOffset : connPointOffset;
       //handle the perpendicular path
       if ( connPointOffset.X != 0 && s.Direction == Direction.Vertical )
@@ -734,7 +734,7 @@
       }
       else if ( connPointOffset.Y != 0 && s.Direction == Direction.Horizontal )
       {
-       resultClone.AddSegment ( Way.Up, correctOffset.Y );
+       resultClone.AddSegment ( Way.Down, correctOffset.Y );
       }
 
       if ( isConnectionStart )
@@ -880,7 +880,7 @@
       //network end, we can do whatever needed
       resultClone.AddSegment ( segmentToModify.Way, 1 );
 
-      resultClone.AddSegment ( offset >= 0 ? Way.Up : Way.Down, Math.Abs ( offset ) );
+      resultClone.AddSegment ( offset >= 0 ? Way.Down : Way.Up, Math.Abs ( offset ) );
       modifiedSegment = resultClone.AddSegment ( segmentToModify.Way, segmentToModify.Length - 1 );
      }
      else
@@ -889,7 +889,7 @@
       switch ( segmentToModify.Direction )
       {
        case Direction.Horizontal:
-        var way = offset >= 0 ? Way.Up : Way.Down;
+        var way = offset >= 0 ? Way.Down : Way.Up;
         resultClone.AddSegment ( way, Math.Abs ( offset ) );
         break;
        case Direction.Vertical:
@@ -934,7 +934,7 @@
       modifiedSegment.AdjustLength ( -1 );
 
       resultClone.AddSegment (
-       offset >= 0 ? Way.Down : Way.Up, Math.Abs ( offset )
+       offset >= 0 ? Way.Up : Way.Down, Math.Abs ( offset )
       );
       resultClone.AddSegment ( segmentToModify.Way, 1 );
      }
@@ -943,7 +943,7 @@
       switch ( segmentToModify.Direction )
       {
        case Direction.Horizontal:
-        var way = offset >= 0 ? Way.Down : Way.Up;
+        var way = offset >= 0 ? Way.Up : Way.Down;
         resultClone.AddSegment ( way, Math.Abs ( offset ) );
         break;
        case Direction.Vertical:
@@ -1078,9 +1078,9 @@
     else if ( startPos.X == endPos.X )
     {
      segmentLength = Math.Abs ( startPos.Y - endPos.Y );
-     // A rising Y is treated as Up, so Up is the positive vertical way in model coordinates. For
-     // example (3,5)->(3,2) gives Down with length 3.
-     segmentWay = ( endPos.Y - startPos.Y ) >= 0 ? Way.Up : Way.Down;
+     // A rising Y is treated as Down, so Down is the positive vertical way in model coordinates
+     // (as in LineSegment.IsPositiveWay and GetOffset). For example (3,5)->(3,2) gives Up with length 3.
+     segmentWay = ( endPos.Y - startPos.Y ) >= 0 ? Way.Down : Way.Up;
     }
     else
     {

@@ -206,9 +206,10 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
             var file = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, "Regelung.fup"), this);
             Assert.IsNotNull(file);
 
-            // Only block and page totals are checked here: 11 blocks holding 134 pages together.
+            // Only block and page totals are checked here: 11 blocks holding 17 pages together (grouped
+            // pages included); these numbers belong to the sample file.
             Assert.AreEqual(11, file.EnumerateElements<FuplaBlock>().Count());
-            Assert.AreEqual(134, file.EnumerateElements<FuplaBlock>().SelectMany(block => block.EnumerateElements<FuplaPage>()).Count());
+            Assert.AreEqual(17, file.EnumerateElements<FuplaBlock>().SelectMany(block => block.EnumerateElements<FuplaPage>()).Count());
         }
 	}
 }

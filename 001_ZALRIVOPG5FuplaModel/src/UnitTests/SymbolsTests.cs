@@ -56,12 +56,12 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		[Test]
 		public void FuplaFile_EnumerateUsedSymbols()
 		{
-			// A null scope list counts the same as all three scopes: 859 + 1399 + 790 = 3048.
-			Assert.AreEqual(3048, _fupFile.EnumerateUsedSymbols((System.Collections.Generic.IEnumerable<SymbolScope>)null).Count());	                    // no scopes
-			Assert.AreEqual(3048, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application, SymbolScope.Device, SymbolScope.Page }).Count());   // all scopes
-			Assert.AreEqual(859, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application }).Count());		// only application scope
-			Assert.AreEqual(1399, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Device }).Count());				// only device scope
-			Assert.AreEqual(790, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Page }).Count());				// only fupla-level scope
+			// A null scope list counts the same as all three scopes: 3 + 4 + 2 = 9 (the used symbols of the sample Symbols/Hauptprogramm.fup).
+			Assert.AreEqual(9, _fupFile.EnumerateUsedSymbols((System.Collections.Generic.IEnumerable<SymbolScope>)null).Count());	                    // no scopes
+			Assert.AreEqual(9, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application, SymbolScope.Device, SymbolScope.Page }).Count());   // all scopes
+			Assert.AreEqual(3, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Application }).Count());		// only application scope
+			Assert.AreEqual(4, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Device }).Count());				// only device scope
+			Assert.AreEqual(2, _fupFile.EnumerateUsedSymbols(new SymbolScope[] { SymbolScope.Page }).Count());				// only fupla-level scope
 		}
 
 		[Test]

@@ -35,14 +35,12 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
     public static class NetworkIoTypeHelper
     {
         private static readonly NetworkIoType[] _inputs = {
-            NetworkIoType.Input, NetworkIoType.InputActive, NetworkIoType.InputPassive, NetworkIoType.InputFromLeft,
-            NetworkIoType.InputFromRight, NetworkIoType.PhysicalInput, NetworkIoType.InputNetworkLabel,
-            NetworkIoType.NetworkLabelInput, NetworkIoType.Destination, NetworkIoType.DiIn };
+            NetworkIoType.Input, NetworkIoType.Label, NetworkIoType.InputActive, NetworkIoType.InputPassive,
+            NetworkIoType.Destination, NetworkIoType.DiIn };
 
         private static readonly NetworkIoType[] _outputs = {
-            NetworkIoType.Output, NetworkIoType.OuputActive, NetworkIoType.OuputPassive, NetworkIoType.OutputToLeft,
-            NetworkIoType.OutputToRight, NetworkIoType.PhysicalOutput, NetworkIoType.OutputNetworkLabel,
-            NetworkIoType.NetworkLabelOutput, NetworkIoType.Source, NetworkIoType.DoOut };
+            NetworkIoType.Output, NetworkIoType.Node, NetworkIoType.OuputActive, NetworkIoType.OuputPassive,
+            NetworkIoType.Source, NetworkIoType.DoOut };
 
         /// <summary>
         /// The kind at the other end of a connection: an input kind for an output kind and back;

@@ -6,10 +6,16 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
 {
     /// <summary>
     /// Converts between the symbol database's texts and ids (type names, scope ids, block types)
-    /// and the Fupla enums, and between symbol and network media types.
+    /// and the Fupla enums, and between symbol and network media types. A symbol type is written
+    /// as its resource letter (I, O, F, R, K, X, DB) where it has one, else as its media name.
     /// </summary>
     public static class SymbolTypesConverter
     {
+        private static readonly Dictionary<string, SymbolMediaType> _typeLetters = new Dictionary<string, SymbolMediaType> {
+            { "I", SymbolMediaType.BitInput }, { "O", SymbolMediaType.BitOutput }, { "F", SymbolMediaType.BitMarker },
+            { "R", SymbolMediaType.Register }, { "K", SymbolMediaType.Constant }, { "X", SymbolMediaType.TextDb },
+            { "DB", SymbolMediaType.IntTableDb } };
+
         private static readonly SymbolMediaType[] _binaryMedia = {
             SymbolMediaType.BitInput, SymbolMediaType.BitOutput, SymbolMediaType.BitMarker, SymbolMediaType.BOOL,
             SymbolMediaType.BBit, SymbolMediaType.BConst, SymbolMediaType.BSymbol, SymbolMediaType.BNetwork,
@@ -28,6 +34,9 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
         public static SymbolMediaType GetSymbolMediaType( string typeName )
         {
             SymbolMediaType type;
+            if ( typeName != null && _typeLetters.TryGetValue( typeName.Trim().ToUpperInvariant(), out type ) ) {
+                return type;
+            }
             if ( string.IsNullOrEmpty( typeName ) || char.IsDigit( typeName[0] ) || typeName[0] == '-'
                 || !Enum.TryParse( typeName.Trim(), true, out type ) ) {
                 return SymbolMediaType.Unknown;
@@ -37,6 +46,9 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
 
         public static string GetDefaultSymbolMediaString( SymbolMediaType type )
         {
+            foreach ( KeyValuePair<string, SymbolMediaType> letter in _typeLetters.Where( l => l.Value == type ) ) {
+                return letter.Key;
+            }
             return type.ToString();
         }
 

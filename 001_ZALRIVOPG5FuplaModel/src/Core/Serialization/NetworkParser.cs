@@ -222,7 +222,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Serialization
 
             foreach (var connPoint in network.EnumerateConnectionPoints())
             {
-                var matchedIoType = _networkIoTypes.Find(t => t.Item2 == connPoint.IoType);
+                var matchedIoType = _networkIoTypes.Find(t => t.Item2.NormalizedIoType() == connPoint.IoType.NormalizedIoType());
                 if (matchedIoType == null)
                 {
                     report = new InvalidModelData("Could not convert IO type");

@@ -549,7 +549,10 @@ public class SymbolDataBase
     private static Dictionary<string, string> ParseAssignments(string text)
     {
         var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        foreach (string part in Regex.Split(text ?? string.Empty, @"\s*;\s*(?=[A-Za-z_]\w*\s*=)"))
+        // A ';' separates two assignments only where a column name and '=' follow it, so values
+        // may hold ';' and '='.
+        foreach (string part in Regex.Split(text ?? string.Empty,
+            @"\s*;\s*(?=(?:ID|FullName|Type|Expression|Comment|Tags|InitValue|ScopeID|Size|TextFormat|Deleted|BlockID|Hidden|SORTINDEX|ModuleID|SymbolID|Index)\s*=)"))
         {
             int equal = part.IndexOf('=');
             if (equal > 0)

@@ -25,11 +25,25 @@ namespace ZALRIVO.PG5.Fupla.Services
     }
 
     /// <summary>
-    /// Media type of a symbol. The symbol database stores it as its name.
+    /// Media type of a symbol. The tables and texts that hold contents have one value under the
+    /// names of the symbol database, the template writer and the contents reader: B media keep one
+    /// item (with its comment) a row, D media keep their items in the init value.
     /// </summary>
     public enum SymbolMediaType
     {
         None = 0,
+        BSymbol,
+        IntTableDb = BSymbol,
+        TextDbAnalog = BSymbol,
+        BConst,
+        FloatTableDb = BConst,
+        TextDbDigital = BConst,
+        DSymbol,
+        TextDb = DSymbol,
+        BufferNumeric = DSymbol,
+        DConst,
+        BitTableDb = DConst,
+        BufferBoolean = DConst,
         Unknown,
         Ukn,
         NotDefined,
@@ -45,14 +59,10 @@ namespace ZALRIVO.PG5.Fupla.Services
         Constant,
         BOOL,
         BBit,
-        BConst,
-        BSymbol,
         BNetwork,
         BNumber,
         BError,
         BEndianness,
-        DConst,
-        DSymbol,
         FConst,
         FSymbol,
         LImm,
@@ -72,14 +82,6 @@ namespace ZALRIVO.PG5.Fupla.Services
         TE,
         NumInterface,
         DynamicMemory,
-        BufferBoolean,
-        BufferNumeric,
-        BitTableDb,
-        IntTableDb,
-        FloatTableDb,
-        TextDb,
-        TextDbAnalog,
-        TextDbDigital,
         MnemonicList,
         MnemonicString,
         Comment,

@@ -12,7 +12,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 	/// Free text placed on the page; Text, Width, Height and Expanded are exposed as registered
 	/// properties so they can be read and set by tag.
 	/// </summary>
-	public class Comment : PropertyContainer, ISurfaceModelElement
+	public class Comment : PropertyContainer, ISurfaceModelElement, IDeletable
 	{
 		#region Constructors, Finalizer
 

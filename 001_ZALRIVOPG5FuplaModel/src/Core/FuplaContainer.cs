@@ -10,7 +10,7 @@ using ZALRIVO.PG5.Fupla.Services.BasicTypes;
 
 namespace ZALRIVO.PG5.Fupla.Model.Core
 {
-    public class FuplaContainer : PropertyContainer, IFuplaContainer, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer, IModelElement
+    public class FuplaContainer : PropertyContainer, IFuplaContainer, ISymbolsContainer, INetworkLabelsContainer, IMacroIdContainer, IModelElement, IConnected
     {
         #region Private attributes
 

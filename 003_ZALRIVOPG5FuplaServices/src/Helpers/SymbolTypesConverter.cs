@@ -18,15 +18,13 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
 
         private static readonly SymbolMediaType[] _binaryMedia = {
             SymbolMediaType.BitInput, SymbolMediaType.BitOutput, SymbolMediaType.BitMarker, SymbolMediaType.BOOL,
-            SymbolMediaType.BBit, SymbolMediaType.BConst, SymbolMediaType.BSymbol, SymbolMediaType.BNetwork,
-            SymbolMediaType.BufferBoolean, SymbolMediaType.BitTableDb, SymbolMediaType.TextDbDigital };
+            SymbolMediaType.BBit, SymbolMediaType.BNetwork };
 
         private static readonly SymbolMediaType[] _analogMedia = {
             SymbolMediaType.WordInput, SymbolMediaType.WordOutput, SymbolMediaType.WordMarker, SymbolMediaType.Register,
             SymbolMediaType.Number, SymbolMediaType.Constant, SymbolMediaType.Analog, SymbolMediaType.BNumber,
-            SymbolMediaType.DConst, SymbolMediaType.DSymbol, SymbolMediaType.FConst, SymbolMediaType.FSymbol,
-            SymbolMediaType.LImm, SymbolMediaType.LSymbol, SymbolMediaType.Index, SymbolMediaType.TE,
-            SymbolMediaType.BufferNumeric, SymbolMediaType.IntTableDb, SymbolMediaType.FloatTableDb, SymbolMediaType.TextDbAnalog };
+            SymbolMediaType.FConst, SymbolMediaType.FSymbol, SymbolMediaType.LImm, SymbolMediaType.LSymbol,
+            SymbolMediaType.Index, SymbolMediaType.TE };
 
         /// <summary>
         /// The media type named by a symbol type text; Unknown for any other text.
@@ -54,7 +52,7 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
 
         /// <summary>
         /// The network media type that a symbol of this media type carries; None for media that
-        /// wires don't carry (comments, labels...).
+        /// wires don't carry (comments, labels, tables and texts...).
         /// </summary>
         public static NetworkMediaType ConvertToNetworkMediaType( this SymbolMediaType type )
         {

@@ -1,7 +1,8 @@
 namespace ZALRIVO.PG5.Fupla.Services
 {
     /// <summary>
-    /// Visibility of a symbol. The numeric value is the scope id stored in the symbol database.
+    /// Visibility of a symbol. The numeric value is the scope id stored in the symbol database. A
+    /// symbol defined outside the diagram is External under all its spellings.
     /// </summary>
     public enum SymbolScope
     {
@@ -11,8 +12,8 @@ namespace ZALRIVO.PG5.Fupla.Services
         Public,
         External,
         EXTERN = External,
-        System,
-        Fupla,
+        System = External,
+        Fupla = 6,
         Application,
         Device,
         Block,
@@ -105,35 +106,37 @@ namespace ZALRIVO.PG5.Fupla.Services
         UNKNOWN,
         /// <summary>A media type that could not be read.</summary>
         UNDEFINED,
-        /// <summary>No media type found for a network.</summary>
-        Undefined,
         /// <summary>Takes the media type of the owner's dynamic type.</summary>
-        any
+        any,
+        /// <summary>No media type found for a network, nor one of a point's own (anchor and
+        /// construction points): None under the name the network walks test.</summary>
+        Undefined = None
     }
 
     /// <summary>
     /// Direction of a connection point or of a network with respect to the data flow, seen from
     /// the point: an output drives its network, an input is driven. A connector's point has the
-    /// kind of its connector (symbol or network label) under several names.
+    /// kind of its connector (symbol or network label) under several names; a connector that
+    /// brings a signal in from the page side drives its network.
     /// </summary>
     public enum NetworkIoType
     {
         None = 0,
         Input,
         PhysicalInput = Input,
-        InputFromLeft = Input,
+        OutputToRight = Input,
         Output,
         PhysicalOutput = Output,
-        OutputToRight = Output,
+        InputFromLeft = Output,
         Label,
         NetworkLabelInput = Label,
         InputNetworkLabel = Label,
-        InputFromRight = Label,
+        OutputToLeft = Label,
         Internal = Label,
         Node,
         NetworkLabelOutput = Node,
         OutputNetworkLabel = Node,
-        OutputToLeft = Node,
+        InputFromRight = Node,
         Shared = Node,
         OutputOutput,
         InputActive,
@@ -147,7 +150,8 @@ namespace ZALRIVO.PG5.Fupla.Services
         Continuation,
         UNKNOWN,
         UNDEFINED,
-        Undefined
+        /// <summary>No kind of its own (anchor and construction points): the network's decides.</summary>
+        Undefined = None
     }
 
     /// <summary>

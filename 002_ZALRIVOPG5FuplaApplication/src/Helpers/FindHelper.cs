@@ -681,19 +681,19 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         {
             { FindOptions.FindIn.FBoxName, CorePropertyTag.Name },
             { FindOptions.FindIn.FBoxReference, CorePropertyTag.ReferencedFBoxName },
-            { FindOptions.FindIn.FBoxComment, CorePropertyTag.Comment },
+            { FindOptions.FindIn.FBoxComment, CorePropertyTag.UserComment },
             { FindOptions.FindIn.FBoxStatic, CorePropertyTag.Symbol },
             { FindOptions.FindIn.FBoxCSym, CorePropertyTag.Symbol },
             { FindOptions.FindIn.FBoxAdjustValue, CorePropertyTag.AdjustParams },
 
             { FindOptions.FindIn.PageName, CorePropertyTag.Name },
-            { FindOptions.FindIn.PageComment, CorePropertyTag.Description },
-            { FindOptions.FindIn.PageDesc, CorePropertyTag.Text },
+            { FindOptions.FindIn.PageComment, CorePropertyTag.Comment },
+            { FindOptions.FindIn.PageDesc, CorePropertyTag.Description },
             { FindOptions.FindIn.PageSymbol, CorePropertyTag.Symbol },
 
             { FindOptions.FindIn.BlockName, CorePropertyTag.Name },
             { FindOptions.FindIn.BlockValue, CorePropertyTag.BlockValue },
-            { FindOptions.FindIn.BlockComment, CorePropertyTag.Description },
+            { FindOptions.FindIn.BlockComment, CorePropertyTag.Comment },
             { FindOptions.FindIn.BlockSymbol, CorePropertyTag.Symbol },
 
             { FindOptions.FindIn.Connector, CorePropertyTag.Symbol },

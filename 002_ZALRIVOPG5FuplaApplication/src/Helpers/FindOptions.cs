@@ -111,7 +111,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         /// These values are the search and replace string.
         /// </summary>
         private String      _searchstring,
-                            _replacestring;
+                            _replacestring = String.Empty;
 
         /// <summary>
         /// This value is for information if the search is for replace.

@@ -351,7 +351,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         {
             int exclusiveOutputs = 0;
             int outputs = 0;
-            NetworkMediaType mediaType = NetworkMediaType.Undefined;
+            NetworkMediaType mediaType = NetworkMediaType.UNKNOWN;
 
             foreach (Network network in networks)
             {

@@ -65,7 +65,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 				// If the typed type is unknown, a nameless entry becomes a comment and a named one
 				// takes the planning zone type; the type entry is rewritten before validation so
 				// the validator sees the substitute.
-				if (mapped == SymbolMediaType.None)
+				if (mapped == SymbolMediaType.Unknown)
 				{
 					// We run here when media type is undefined.
 					// It may occur if symbol used is not in our symbolDb
@@ -141,10 +141,10 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 		public static bool AreEquivalent(SymbolInfo newSymbol, SymbolInfo existingSymbol)
 		{
 			// A match test, not a symmetric equality: the name must always match ignoring case,
-			// but a None or empty field in newSymbol matches any value. Swapping the arguments can
-			// change the result.
+			// but an Unknown media, a None scope or an empty field in newSymbol matches any
+			// value. Swapping the arguments can change the result.
 			bool result = string.Equals(newSymbol.Name, existingSymbol.Name, StringComparison.OrdinalIgnoreCase) &&
-				(newSymbol.MediaType == SymbolMediaType.None || newSymbol.MediaType == existingSymbol.MediaType) &&
+				(newSymbol.MediaType == SymbolMediaType.Unknown || newSymbol.MediaType == existingSymbol.MediaType) &&
 				(newSymbol.Scope == SymbolScope.None || newSymbol.Scope == existingSymbol.Scope) &&
 				(string.IsNullOrEmpty(newSymbol.AddressExpression) || string.Equals(newSymbol.AddressExpression, existingSymbol.AddressExpression, StringComparison.OrdinalIgnoreCase)) &&
 				(string.IsNullOrEmpty(newSymbol.Comment) || string.Equals(newSymbol.Comment, existingSymbol.Comment, StringComparison.OrdinalIgnoreCase))

@@ -94,23 +94,25 @@ namespace ZALRIVO.PG5.Fupla.Services
     /// </summary>
     public enum NetworkMediaType
     {
+        /// <summary>
+        /// No media of its own (connectors, anchor and construction points, a network without
+        /// one): matches every media type, and the network's media decides. One value under the
+        /// names the callers test.
+        /// </summary>
         None = 0,
+        Normal = None,
+        UNKNOWN = None,
+        Undefined = None,
         Binary,
         Analog,
         Channel,
         Address,
-        Normal,
         Radio,
         TwistedPair,
-        /// <summary>Matches every other media type.</summary>
-        UNKNOWN,
         /// <summary>A media type that could not be read.</summary>
         UNDEFINED,
         /// <summary>Takes the media type of the owner's dynamic type.</summary>
-        any,
-        /// <summary>No media type found for a network, nor one of a point's own (anchor and
-        /// construction points): None under the name the network walks test.</summary>
-        Undefined = None
+        any
     }
 
     /// <summary>

@@ -187,7 +187,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         {
             _symbolMgr = symbolMgr;
             this.networkLabelMgr = networkLabelMgr;
-            ConnectionPoints.Add(new ConnectionPoint(this, MaxConnectedElements, NetworkMediaType.UNKNOWN, ioType,
+            ConnectionPoints.Add(new ConnectionPoint(this, MaxConnectedElements, NetworkMediaType.None, ioType,
                 true, false, true));
             Position = position;
             // the linked element (symbol or network label) to display

@@ -351,7 +351,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         {
             int exclusiveOutputs = 0;
             int outputs = 0;
-            NetworkMediaType mediaType = NetworkMediaType.UNKNOWN;
+            NetworkMediaType mediaType = NetworkMediaType.Undefined;
 
             foreach (Network network in networks)
             {

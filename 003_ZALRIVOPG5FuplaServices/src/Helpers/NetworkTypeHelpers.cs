@@ -10,8 +10,7 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
     {
         private static readonly Dictionary<NetworkMediaType, char> _codes = new Dictionary<NetworkMediaType, char> {
             { NetworkMediaType.None, 'N' }, { NetworkMediaType.Binary, 'B' }, { NetworkMediaType.Analog, 'A' },
-            { NetworkMediaType.Channel, 'C' }, { NetworkMediaType.Address, 'D' }, { NetworkMediaType.UNKNOWN, 'U' },
-            { NetworkMediaType.Normal, 'L' }, { NetworkMediaType.Radio, 'R' },
+            { NetworkMediaType.Channel, 'C' }, { NetworkMediaType.Address, 'D' }, { NetworkMediaType.Radio, 'R' },
             { NetworkMediaType.TwistedPair, 'T' } };
 
         public static bool GetTypeFromCode( char code, ref NetworkMediaType type )

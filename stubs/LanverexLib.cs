@@ -3,16 +3,17 @@
 using System;
 using System.Text;
 
-namespace ElveRo.PG5;
-
-/// <summary>
-/// Access to PG5 installation folders.
-/// </summary>
-public static class LanverexLib
+namespace ElveRo.PG5
 {
-    /// <summary>Appends the applications folder to <paramref name="buffer"/>.</summary>
-    public static void SPGGetAppsDir(StringBuilder buffer)
+    /// <summary>
+    /// Access to PG5 installation folders.
+    /// </summary>
+    public static class LanverexLib
     {
-        buffer.Append(AppContext.BaseDirectory);
+        /// <summary>Appends the applications folder to <paramref name="buffer"/>.</summary>
+        public static void SPGGetAppsDir(StringBuilder buffer)
+        {
+            buffer.Append(AppContext.BaseDirectory);
+        }
     }
 }

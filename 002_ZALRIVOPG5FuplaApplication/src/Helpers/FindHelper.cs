@@ -689,12 +689,12 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             { FindOptions.FindIn.PageName, CorePropertyTag.Name },
             { FindOptions.FindIn.PageComment, CorePropertyTag.Comment },
             { FindOptions.FindIn.PageDesc, CorePropertyTag.Description },
-            { FindOptions.FindIn.PageSymbol, CorePropertyTag.Symbol },
+            { FindOptions.FindIn.PageSymbol, CorePropertyTag.ConditionSymbol },
 
             { FindOptions.FindIn.BlockName, CorePropertyTag.Name },
             { FindOptions.FindIn.BlockValue, CorePropertyTag.BlockValue },
             { FindOptions.FindIn.BlockComment, CorePropertyTag.Comment },
-            { FindOptions.FindIn.BlockSymbol, CorePropertyTag.Symbol },
+            { FindOptions.FindIn.BlockSymbol, CorePropertyTag.ConditionSymbol },
 
             { FindOptions.FindIn.Connector, CorePropertyTag.Symbol },
 

@@ -1,4 +1,4 @@
-// Stand-in for the PG5 importer component (ElveRo.PG5.Importer): moves symbols between a
+// Stand-in for the importer component (ElveRo.PG5.Importer): moves symbols between a
 // SymbolDataBase and the symbol sections of diagram/template files, and reads plain symbol lists.
 //
 // Section format (RESOURCES, DBCONTENTS, TEXTCONTENTS, handed over as key/value dictionaries):

@@ -1,4 +1,4 @@
-// Stand-in for the PG5 language management component (ElveRo.PG5.LanguageManagement): reads a
+// Stand-in for the language management component (ElveRo.PG5.LanguageManagement): reads a
 // translation file made of INI-style "[Section]" headers and "key=value" lines (text before the
 // first '=' is the key; lines starting with ';' or '#' are comments; keys are case-sensitive).
 using System;

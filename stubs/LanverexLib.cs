@@ -1,4 +1,4 @@
-// Stand-in for the PG5 native helper library wrapper (ElveRo.PG5.LanverexLib): the PG5
+// Stand-in for the native helper library wrapper (ElveRo.PG5.LanverexLib): the
 // applications folder is the folder the assemblies run from.
 using System;
 using System.Text;
@@ -6,7 +6,7 @@ using System.Text;
 namespace ElveRo.PG5
 {
     /// <summary>
-    /// Access to PG5 installation folders.
+    /// Access to the installation folders.
     /// </summary>
     public static class LanverexLib
     {

@@ -1,4 +1,4 @@
-// Stand-in for the PG5 symbol database component (ElveRo.PG5.SymbolDB): the symbols of a diagram,
+// Stand-in for the symbol database component (ElveRo.PG5.SymbolDB): the symbols of a diagram,
 // template or controller held in a System.Data DataSet, queried with DataColumn filter expressions
 // ("ID = 5 AND Deleted = 0", "FullName LIKE 'A.*'"; names compare without case) and rendered
 // through text templates in which "{Column}" stands for a column value ("{ID}\t{FullName}\n"); a

@@ -546,13 +546,16 @@ namespace ElveRo.PG5.SymbolDB
 
         internal static string Value(DataRow row, DataColumn column) => Convert.ToString(row[column], CultureInfo.InvariantCulture);
 
+        // A ';' separates two assignments only where a column name of the symbol or item table and
+        // '=' follow it, so values may hold ';' and '='.
+        private static readonly Regex _assignmentSeparator = new Regex(@"\s*;\s*(?=(?:" + string.Join("|",
+            new Symbols().Tables.Cast<DataTable>().Where(table => table.TableName != "Reference")
+                .SelectMany(table => table.Columns.Cast<DataColumn>()).Select(column => column.ColumnName).Distinct()) + @")\s*=)");
+
         private static Dictionary<string, string> ParseAssignments(string text)
         {
             var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            // A ';' separates two assignments only where a column name and '=' follow it, so values
-            // may hold ';' and '='.
-            foreach (string part in Regex.Split(text ?? string.Empty,
-                @"\s*;\s*(?=(?:ID|FullName|Type|Expression|Comment|Tags|InitValue|ScopeID|Size|TextFormat|Deleted|BlockID|Hidden|SORTINDEX|ModuleID|SymbolID|Index)\s*=)"))
+            foreach (string part in _assignmentSeparator.Split(text ?? string.Empty))
             {
                 int equal = part.IndexOf('=');
                 if (equal > 0)

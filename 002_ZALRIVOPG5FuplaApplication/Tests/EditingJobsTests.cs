@@ -6,7 +6,6 @@ using NUnit.Framework;
 
 using ZALRIVO.PG5.Fupla.Application.Helpers;
 using ZALRIVO.PG5.Fupla.Libraries;
-using ZALRIVO.PG5.Fupla.Libraries.Serialization;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Model.Core.IdAllocators;
 using ZALRIVO.PG5.Fupla.Services;
@@ -70,17 +69,8 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 		// A library holding the diagram's AND type, as the editor's library manager would.
 		protected static LibraryManager Library()
 		{
-			var type = new FBoxType();
-			new FBoxTypeFormatter(null).Deserialize("AND", new Dictionary<string, string>
-			{
-				{ "Width", "4" }, { "Title", "Binary and" }, { "In", "A,Binary,0,0;B,Binary,0,0" }, { "Out", "Q,Binary,0,0" },
-				{ "Adj", "Dly,0,X,Pump delay,Signed,None,0:100,5,,," }, { "S", "Dly,Register,0" }
-			}, type, null);
-			var library = new FBoxLibrary("LOGIC", "Logic", "1.0", "logic.flb");
-			library.AddFBoxType(type, FBoxStatus.Released);
-			var manager = new LibraryManager();
-			manager.AddLibrary(library);
-			return manager;
+			return JobDiagram.LibraryOf(FBoxStatus.Released, JobDiagram.Type("AND", "Width=4", "Title=Binary and",
+				"In=A,Binary,0,0;B,Binary,0,0", "Out=Q,Binary,0,0", "Adj=Dly,0,X,Pump delay,Signed,None,0:100,5,,,", "S=Dly,Register,0"));
 		}
 	}
 

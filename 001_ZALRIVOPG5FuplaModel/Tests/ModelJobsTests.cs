@@ -15,7 +15,7 @@ using ZALRIVO.PG5.Fupla.Services.ReportHandling;
 namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 {
 	/// <summary>
-	/// The model jobs M3/M4 (Base64), M8, M10, M11, M15 and M16, each run the way the editor calls them.
+	/// The model jobs M2 (saving), M3/M4 (Base64), M7, M8, M10, M11, M15 and M16, each run the way the editor calls them.
 	/// </summary>
 	[TestFixture]
 	public class ModelJobsTests
@@ -83,6 +83,49 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			StringAssert.Contains("Anlage.Meldetexte.[size]\t3", text);
 			StringAssert.Contains("Anlage.Meldetexte.[2]\tWartung; Quittierung = Taste F1", text);
 			Assert.AreEqual(saved, wrapper.SaveTemplateToBase64String(wrapper.LoadTemplateFromBase64String(saved)));
+		}
+
+		[Test]
+		public void M2_Save_ConnectorWireTakesTheMediaOfWhatItFeeds()
+		{
+			var file = new FuplaFile();
+			var block = file.CreateBlock(BlockType.COB, 0, "c");
+			file.AddElement(block, true);
+			var page = file.CreatePage(40, 20);
+			file.AddElement(block.Id, page, true);
+			var type = new FBoxType();
+			new FBoxTypeFormatter(null).Deserialize("ADD", new Dictionary<string, string> {
+				{ "In", "X,Binary,0,0;E,Analog,0,0" }, { "Out", "Q,Analog,0,0" }, { "Width", "4" } }, type, null);
+			var box = file.CreateFBox(type);
+			box.SetPosition(new Point(20, 4));
+			file.AddElement(page.Id, box, true);
+			foreach (ConnectionPoint input in box.ConnectionPoints.EnumerateElements().Where(cp => cp.IsInput).ToList())
+			{
+				var conn = file.CreateNetworkLabelConnector(new Point(2, input.Position.Y), 4, true, true);
+				file.AddElement(page.Id, conn, true);
+				var network = new Network();
+				file.AddElement(page.Id, network, true);
+				var line = new Line { ConnectionStart = conn.ConnectionPoint, ConnectionEnd = input };
+				file.AddElement(network.Id, line, false);
+				Assert.IsTrue(file.UpdateLinePath(line.Id, new[] { conn.ConnectionPoint.Position, input.Position }));
+			}
+			string path = Path.Combine(Path.GetTempPath(), "JobsMedia.fup");
+			Assert.IsTrue(new FuplaModelServiceWrapper().SaveAs(file, path));
+			string text = File.ReadAllText(path);
+			File.Delete(path);
+			StringAssert.Contains("N0=Bo 2 5)if 20 5", text);
+			StringAssert.Contains("N1=Ao 2 7)if 20 7", text);
+		}
+
+		[Test]
+		public void M7_MoveIntoUnknownContainer_KeepsTheElement()
+		{
+			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
+			var file = Build(out block, out page, out box, out conn, out line);
+
+			Assert.IsFalse(file.MoveElement((FuplaId)999, page.Id));
+			Assert.AreSame(page, file.GetElement(page.Id));
+			Assert.AreSame(page, file.EnumerateElements<FuplaPage>(block.Id).Single());
 		}
 
 		[Test]
@@ -168,10 +211,14 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			TemplateFile fromPages = file.CreateTemplateFromPages(new List<FuplaId> { page.Id }, true);
 			Assert.AreEqual((int)box.MacroId, (int)fromPages.EnumerateElements<FBox>().Single().MacroId);
 			Assert.AreEqual("In1", fromPages.EnumerateUsedSymbols().Single().Name);
-			// The line's connector is not selected, so the inconsistent network is left out.
-			TemplateFile fromElements = file.CreateTemplateFromPageElements(new List<FuplaId> { box.Id, line.Id }, false, true);
+			// The line's connector is not selected, so the inconsistent network is left out; the
+			// caller's selection, a list or an array, stays as it was.
+			var selection = new List<FuplaId> { box.Id, line.Id };
+			TemplateFile fromElements = file.CreateTemplateFromPageElements(selection, false, true);
 			Assert.AreEqual(1, fromElements.EnumerateElements<FBox>().Count());
 			Assert.AreEqual(0, fromElements.EnumerateElements<Line>().Count());
+			Assert.AreEqual(2, selection.Count);
+			Assert.AreEqual(1, file.CreateTemplateFromPageElements(new[] { box.Id, line.Id }, false, true).EnumerateElements<FBox>().Count());
 		}
 
 		[Test]
@@ -196,6 +243,19 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			Assert.AreSame(block, FuplaContextHelper.GetBlockFromSymbolId(file, block.SymbolId));
 			Assert.IsTrue(other.IsChildOf(block.Id, file) && !other.IsChildOf(page.Id, file));
 			CollectionAssert.AreEqual(new[] { (int)page.Id, (int)second.Id }, FuplaContextHelper.GetPagesSnapshot(file)[block.Id].Select(id => (int)id).ToList());
+		}
+
+		[Test]
+		public void M15_PageIdentificationAfterAGroup_ParsesBackToThePage()
+		{
+			var file = new FuplaModelServiceWrapper().Load<FuplaFile>(Path.Combine(TestConstants.MainTestsDirectory, "GroupedPages.fup"));
+			var pages = file.EnumerateElements<FuplaPage>().Where(page => page.IsNavigable).ToList();
+
+			Assert.AreEqual(2, pages.Count);
+			foreach (FuplaPage page in pages)
+			{
+				Assert.AreSame(page, PageIdentificationHelper.ParsePageIdentification(file, PageIdentificationHelper.FormatPageIdentification(file, page.Id)));
+			}
 		}
 
 		[Test]

@@ -80,6 +80,19 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
+		public void LoadProbeFile_BadProbeLine_ReportedAsProbeDefinition()
+		{
+			FuplaFile file = FuplaModelService.LoadFuplaFile(Path.Combine(TestConstants.MainTestsDirectory, "Probes/Probes1.fup"), this);
+			string probes = Path.Combine(Path.GetTempPath(), "JobsBadProbe.prb");
+			File.WriteAllText(probes, "[JobsBadProbe]\nPOSITION=1_0\n[PROBE__BL_1_0]\nProbeList=1,2,3;\n");
+			ProbeFileInfos infos;
+			FuplaModelService.LoadProbeFile(probes, file, out infos, this);
+			File.Delete(probes);
+
+			Assert.AreEqual("Invalid probe definition: 1,2,3", _reports.Single().LocalizedMessage);
+		}
+
+		[Test]
 		public void IniFile_SectionsKeysAndTextLines()
 		{
 			var visitor = new RecordingVisitor();

@@ -940,11 +940,6 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
             }
             else
             {
-                // Removal happens before insertion. The element's ParentId is cleared and its
-                // event subscriptions are dropped before it is attached again.
-                if (!removeElement(elementToMove))
-                    return false;
-
                 IModelElement container;
                 if (_childElements.TryGetValidElement(containerId, out container) && container == null)
                 {
@@ -954,7 +949,9 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
                 else if (container != null || _index.TryGetValue(containerId, out container))
                 {
                     FuplaContainer eltContainer = (container as FuplaContainer);
-                    if (eltContainer != null)
+                    // The target is found before the removal. The element's ParentId is cleared
+                    // and its event subscriptions are dropped before it is attached again.
+                    if (eltContainer != null && removeElement(elementToMove))
                     {
                         // Call private method on another element => Warning! deleted state of elt to move can be handled manually if necessary
                         return eltContainer.insertElement(containerId, insertionType,

@@ -113,8 +113,9 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 
             TemplateFile templateFile = new TemplateFile( model ); // root template
 
-            // Lines whose network is only partly selected are dropped from the selection so no
-            // dangling lines are copied.
+            // Lines whose network is only partly selected are dropped from a copy of the
+            // selection so no dangling lines are copied.
+            sourcePageElementIds = new List<FuplaId>( sourcePageElementIds );
             if ( deleteInconsistentNetworks ) {
 
                 foreach ( Network network in context.Page.EnumerateElements<Network>() ) {

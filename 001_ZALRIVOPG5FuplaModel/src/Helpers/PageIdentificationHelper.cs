@@ -57,7 +57,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
         public static string FormatPageIdentification(IFuplaModel model, FuplaId pageId)
         {
             var block = FuplaContextHelper.GetElementBlock(model, pageId);
-            return block == null ? string.Empty : string.Format("{0}_{1}", block.SymbolId, model.GetElementIndex(pageId));
+            if (block == null)
+                return string.Empty;
+
+            var pages = model.EnumerateElements<FuplaPage>(block.Id).Where(pge => pge.IsNavigable).ToList();
+            return string.Format("{0}_{1}", block.SymbolId, pages.FindIndex(pge => pge.Id == pageId));
         }
 
         #endregion

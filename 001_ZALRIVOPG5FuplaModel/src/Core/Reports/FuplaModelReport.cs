@@ -48,11 +48,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Reports
 
 	public class InvalidProbeDefinition : FuplaModelReport
 	{
-		/// <summary>
-		/// This report is built with the comment definition number, not a probe-specific one.
-		/// </summary>
 		public InvalidProbeDefinition( string definition )
-			: base( FuplaModelReportNumber.InvalidCommentDefinition, ReportLevel.Error1, definition )
+			: base( FuplaModelReportNumber.InvalidProbeDefinition, ReportLevel.Error1, definition )
 		{
 		}
 	}

@@ -272,14 +272,14 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Serialization
 
         /// <summary>
         /// The first connection point decides: a defined media type is returned directly. Undefined
-        /// points fall back to the type of their linked symbol, and points with no usable result
-        /// are skipped.
+        /// points and points with no media of their own (connectors) fall back to the type of their
+        /// linked symbol, and points with no usable result are skipped.
         /// </summary>
         private static NetworkMediaType GetNetworkMediaType(Network network, SymbolDataBase symbolsDb)
         {
             foreach (var connPt in network.EnumerateConnectionPoints())
             {
-                if (connPt.MediaType == NetworkMediaType.UNDEFINED)
+                if (connPt.MediaType == NetworkMediaType.UNDEFINED || connPt.MediaType == NetworkMediaType.None)
                 {
                     var connector = connPt.Owner as Connector;
                     if (connector == null || !connector.IsLinkedToSymbol())
@@ -301,7 +301,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Serialization
 
                 return connPt.MediaType;
             }
-            return NetworkMediaType.UNDEFINED;
+            return NetworkMediaType.None;
         }
 
         #endregion

@@ -149,6 +149,11 @@ namespace ElveRo.PG5.SymbolDB
         {
             null, "Symbol or address not found", "Invalid symbol name", "Invalid address expression", "Symbol type does not match the expected media"
         };
+        // The type letters a diagram writes, with the media each names; other type texts name none.
+        private static readonly Dictionary<string, Symbols.Medias> _typeLetters = new Dictionary<string, Symbols.Medias>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "I", Symbols.Medias.I }, { "O", Symbols.Medias.Q }, { "F", Symbols.Medias.M }, { "R", Symbols.Medias.IBWR }
+        };
         private static readonly Regex _literalPattern = new Regex(@"^([+-]?\d+(\.\d+)?([eE][+-]?\d+)?|16#[0-9A-Fa-f]+|0x[0-9A-Fa-f]+|2#[01]+)$");
 
         /// <summary>Splits an address definition into its fields; null when a "[" is not closed.</summary>
@@ -200,7 +205,7 @@ namespace ElveRo.PG5.SymbolDB
 
         /// <summary>
         /// A bare name must exist in the database (local or global), a type needs an address or a
-        /// name, an address must be well formed, and a type naming a media must be
+        /// name, an address must be well formed, and a type letter naming a media must name
         /// <paramref name="media"/> (unless that is <see cref="Symbols.Medias.All"/>).
         /// </summary>
         public static SymbolCheckResult ValidateSymbolDefinition(Dictionary<Symbols.SymbolFields, string> parts, SymbolDataBase symbolDb, Symbols.Medias media)
@@ -223,7 +228,7 @@ namespace ElveRo.PG5.SymbolDB
                 return SymbolCheckResult.InvalidAddress;
             }
             Symbols.Medias typeMedia;
-            bool mismatch = media != Symbols.Medias.All && Enum.TryParse(type, true, out typeMedia) && typeMedia != media;
+            bool mismatch = media != Symbols.Medias.All && type != null && _typeLetters.TryGetValue(type.Trim(), out typeMedia) && typeMedia != media;
             return mismatch ? SymbolCheckResult.MediaMismatch : SymbolCheckResult.OK;
         }
 

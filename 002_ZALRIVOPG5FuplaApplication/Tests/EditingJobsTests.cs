@@ -254,8 +254,10 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 			Assert.AreEqual(Media.Comment, parse(";note", Media.BitInput, Media.BitInput).MediaType);
 			parse("Valve", Media.BitOutput, Media.None);
 			Assert.AreEqual(1, _check); // unknown and untyped
-			parse("Motor Q 12", Media.BitInput, Media.None);
-			Assert.AreEqual("Symbol type does not match the expected media", SymbolHandling.GetErrorString(_check));
+			Assert.AreEqual(Media.BitOutput, parse("Heater O 33", Media.BitInput, Media.None).MediaType);
+			Assert.AreEqual(4, _check); // a media mismatch
+			Assert.AreEqual(Media.Unknown, parse("Heater Q 33", Media.BitInput, Media.None).MediaType);
+			Assert.AreEqual(0, _check); // no type letter, so no media to mismatch
 			Assert.IsNull(parse("", Media.BitInput, Media.BitInput));
 
 			SymbolInfo existing = File.GetSymbolInfo(2);

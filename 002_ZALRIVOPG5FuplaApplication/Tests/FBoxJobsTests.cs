@@ -236,6 +236,9 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.IsNull(d.File.GetElement<Network>(lost.NetworkId));
             Assert.AreEqual("EN", In(box, 1).Name);
             Assert.IsTrue(d.IsWired(Out(src), In(box, 1)));
+
+            FBoxStretchHelper.StretchFBox(d.File, box, -1, Log());
+            Assert.AreEqual(0, box.StretchValue, "a shrink at stretch 0 does not wrap");
         }
 
         [Test]

@@ -138,12 +138,13 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             var helper = new FBoxUpdateHelper(new JobDiagram().File, new LibraryManager());
             var old = Type("X", "Width=4", "In=A,Binary,0,0;B,Binary,0,0", "Out=Q,Binary,0,0;P,Binary,0,0", "S=R,Register,0",
                 "Adj=T,0,X,Time,Signed,None,0:100,5,,,;U,0,X,Unit,Signed,None,0:100,5,,,");
-            var changed = Type("X", "Width=4", "Face=F", "In=B,Binary,0,0;A,Binary,0,0", "Out=Q,Binary,0,0", "S=R,Number,0",
-                "Adj=V,0,X,Time,Signed,None,0:100,5,,,;U,0,Sp,Unit,Signed,None,0:50,5,,,");
+            var changed = Type("X", "Width=4", "Face=F", "In=B,Binary,0,0;A,Analog,0,0", "Out=Q,Analog,0,0", "S=R,Number,0",
+                "Adj=V,0,X,Time,Signed,None,0:100,5,,,;U,0,Sp,Unit,Signed,Hex,0:50,5,,,");
 
             Assert.AreEqual(FBoxTypeComparisonStatus.None, helper.GetComparisonStatus(old, old));
-            Assert.AreEqual(FBoxTypeComparisonStatus.FaceText | FBoxTypeComparisonStatus.InputOrder | FBoxTypeComparisonStatus.OutputRemoved
-                | FBoxTypeComparisonStatus.StaticType | FBoxTypeComparisonStatus.AdjustLabel | FBoxTypeComparisonStatus.AdjustFormat
+            Assert.AreEqual(FBoxTypeComparisonStatus.FaceText | FBoxTypeComparisonStatus.InputOrder | FBoxTypeComparisonStatus.InputType
+                | FBoxTypeComparisonStatus.OutputType | FBoxTypeComparisonStatus.OutputRemoved | FBoxTypeComparisonStatus.StaticType
+                | FBoxTypeComparisonStatus.AdjustLabel | FBoxTypeComparisonStatus.AdjustType | FBoxTypeComparisonStatus.AdjustFormat
                 | FBoxTypeComparisonStatus.AdjustRange, helper.GetComparisonStatus(old, changed));
         }
 
@@ -225,6 +226,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         [TestCase("2.2.140", 1, false, true)]
         [TestCase("2.2.100", 1, true, true)]
         [TestCase("2.1.300", 1, false, true)]
+        [TestCase("1.4.300", 1, false, true)]
         [TestCase("2.2.200", 1, true, false)]
         [TestCase("2.3.0", 1, false, false)]
         [TestCase("2.2.150", 0, false, true)]

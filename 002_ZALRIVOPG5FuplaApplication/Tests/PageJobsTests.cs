@@ -120,6 +120,21 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 		}
 
 		[Test]
+		public void Grouping_NegativeGroupIdReadsBackAsSaved()
+		{
+			FuplaBlock cob = block(BlockType.COB, "0");
+			foreach (FuplaPage grouped in new[] { page(cob, "Pump 1"), page(cob, "Pump 2") })
+				PageGroupingHelper.GroupPage(grouped, -5);
+			string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "JobsGroups.fup");
+			var service = new FuplaModelServiceWrapper();
+			Assert.IsTrue(service.SaveAs(_model, path));
+			FuplaFile loaded = service.Load<FuplaFile>(path);
+			System.IO.File.Delete(path);
+
+			CollectionAssert.AreEqual(new[] { -5, -5 }, loaded.EnumerateElements<FuplaPage>().Select(grouped => grouped.GroupId).ToList());
+		}
+
+		[Test]
 		public void Grouping_KeepsTheTypeOfOtherPagesAndFallsBackToGROUP()
 		{
 			FuplaBlock cob = block(BlockType.COB, "0");

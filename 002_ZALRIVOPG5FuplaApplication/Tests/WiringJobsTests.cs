@@ -118,6 +118,29 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 	}
 
 	/// <summary>
+	/// Job A15 on a diagram built in code: a symbol paired with a loose wire end.
+	/// </summary>
+	[TestFixture]
+	public class LooseEndTests
+	{
+		[Test]
+		public void SymbolPlacement_LooseEndFeedingOnlyAnInputTakesItsSymbol()
+		{
+			var d = new JobDiagram();
+			FBox or = d.Box(JobDiagram.Gate, 20, 4);
+			Network network = d.Net();
+			ConnectionPoint looseEnd = d.Point(network, 10, 5);
+			d.Wire(network, looseEnd, JobDiagram.In(or));
+			SymbolInfo symbol = d.File.GetSymbolInfo(d.File.CreateSymbol(new SymbolInfo(0, "Start", SymbolScope.Local, "I", "10", "", "")));
+
+			Assert.IsTrue(ConnectingElementsHelper.IsVirtualInput(looseEnd) && ConnectingElementsHelper.IsVirtualInput(JobDiagram.In(or)));
+			Assert.IsFalse(ConnectingElementsHelper.IsVirtualInput(JobDiagram.Out(or)));
+			var pairs = ConnectingElementsHelper.PairFreeConnectionPointsAndSymbols(d.File, looseEnd, new Size(4, 0), new[] { symbol });
+			Assert.AreEqual(Tuple.Create(new Point(10, 5), looseEnd, symbol), pairs.Single());
+		}
+	}
+
+	/// <summary>
 	/// Jobs A16 (delete wires and points, networks split or merged) and A18 (online helper).
 	/// </summary>
 	[TestFixture]

@@ -66,7 +66,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 				page.GridWidth = IniFileDataHelper.GetValue<int>(keyValues, "CountOfGrids", 0);
 				page.UpdatedLayout = IniFileDataHelper.GetValue<bool>(keyValues, "UpdatedLayout", false);
 				page.PageType = IniFileDataHelper.GetValue<PageType>(keyValues, "BeginGroup", PageType.General);
-				// Only the part before the first '-' is the id, so "12-Pumps" gives 12.
+				// Only the part before the first '-' after the number is the id, so "12-Pumps" gives
+				// 12; a leading '-' is the sign.
 				page.GroupId = ParseGroupId(IniFileDataHelper.GetValue<string>(keyValues, "GroupTitle", string.Empty));
 				page.TextColor = IniFileDataHelper.GetForegroundColor(keyValues, "PageColor", 0u);
 				// Missing background colour falls back to the same value the field is initialised
@@ -82,7 +83,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 			/// </summary>
 			private static int ParseGroupId(string serializedGroupId)
 			{
-				int separatorIndex = serializedGroupId.IndexOf('-');
+				int separatorIndex = serializedGroupId.IndexOf('-', System.Math.Min(1, serializedGroupId.Length));
 				string idStr = (separatorIndex != -1) ? serializedGroupId.Substring(0, separatorIndex) : serializedGroupId;
 				int id;
 				if (!int.TryParse(idStr, out id))

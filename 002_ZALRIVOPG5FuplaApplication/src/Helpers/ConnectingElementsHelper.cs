@@ -439,8 +439,8 @@ return connectorsOnRightSide.Select(connector => connector.ConnectionPoint).Exce
             if (enumSym.MoveNext())
             {
 
-                // The probe side is chosen by virtual IO type (Destination counts as input), not
-                // by the IsInput flag.
+                // The probe side is chosen by virtual IO type (any input kind counts as input),
+                // not by the IsInput flag.
                 bool isInputConnPoint = IsVirtualInput(fromConnectionPoint);
                 // Get the connection points of the component it is linked to
                 var context = new InstanciationContext(model, fromParentElt.Id);
@@ -791,7 +791,7 @@ return connectorsOnRightSide.Select(connector => connector.ConnectionPoint).Exce
         public static bool IsVirtualInput(ConnectionPoint point)
         {
             NetworkIoType type = NetworkHelper.FindNetworkVirtualIoType(point);
-            return type == NetworkIoType.Destination;
+            return type.NormalizedIoType() == NetworkIoType.DiIn;
         }
     }
 }

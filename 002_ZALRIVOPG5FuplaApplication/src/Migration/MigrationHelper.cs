@@ -40,7 +40,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Migration
 			{
 				updateTextProbes();
 			}
-			if (objVersion.Major <= 2u && objVersion.Minor < 2u || (objVersion.Major == 2u && objVersion.Minor == 2u && objVersion.Build < 200u))
+			if (objVersion.Major < 2u || objVersion.Major == 2u && objVersion.Minor < 2u || (objVersion.Major == 2u && objVersion.Minor == 2u && objVersion.Build < 200u))
 			{
 				eliminateDuplicatedSymbols();
 			}

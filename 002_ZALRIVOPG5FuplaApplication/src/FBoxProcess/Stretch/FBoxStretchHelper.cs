@@ -36,10 +36,10 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Stretch
             var initialCps = fbox.ConnectionPoints.EnumerateElements().ToDictionary(cp => cp, cp => cp.Position);
 
             // The magnitude is cast to byte, so an offset beyond 255 wraps; for example 300
-            // becomes 44.
+            // becomes 44. A shrink stops at 0.
             var offset = (byte)Math.Abs(stretchOffset);
             if (stretchOffset < 0)
-                fbox.StretchValue -= offset;
+                fbox.StretchValue -= Math.Min(offset, fbox.StretchValue);
             else
                 fbox.StretchValue += offset;
 

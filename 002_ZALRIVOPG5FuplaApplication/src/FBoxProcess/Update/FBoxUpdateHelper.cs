@@ -281,11 +281,9 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Update
                     status |= FBoxTypeComparisonStatus.AdjustFormat;
                 }
 
-                // A type change is reported under the same AdjustFormat bit as a format modifier
-                // change.
                 if (oldAdusts.Current.Type != newAdusts.Current.Type)
                 {
-                    status |= FBoxTypeComparisonStatus.AdjustFormat;
+                    status |= FBoxTypeComparisonStatus.AdjustType;
                 }
             }
 
@@ -380,7 +378,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Update
         }
 
         /// <summary>
-        /// Each new IO is matched to the first old IO with the same label and type. Matched IOs at
+        /// Each new IO is matched to the first old IO with the same label. Matched IOs at
         /// different indexes clear sameOrder. Removal is judged only by count: 4 old and 3 new sets
         /// removedElt, while a rename with equal counts shows as a new element only. Returns true
         /// only when no flag is raised.
@@ -394,7 +392,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Update
 
             foreach (var newIo in newIos)
             {
-                var oldIo = oldIos.FirstOrDefault(io => io.Label.Equals(newIo.Label) && io.Type == newIo.Type);
+                var oldIo = oldIos.FirstOrDefault(io => io.Label.Equals(newIo.Label));
                 if (oldIo == null)
                 {
                     newElt = true;

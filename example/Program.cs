@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 
+using ZALRIVO.PG5.Fupla.Application.Helpers;
+using ZALRIVO.PG5.Fupla.Libraries;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Services.ReportHandling;
 
@@ -9,15 +11,16 @@ namespace ZALRIVO.PG5.Fupla.Example
 {
     /// <summary>
     /// Loads a diagram, prints its blocks and pages with their content and used symbols, and saves
-    /// it under a new name (name.copy.fup).
+    /// it under a new name (name.copy.fup). Given a text too, lists the places where the
+    /// application's find helper finds it.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            if (args.Length != 1)
+            if (args.Length != 1 && args.Length != 2)
             {
-                Console.Error.WriteLine("usage: FuplaExample <diagram.fup>");
+                Console.Error.WriteLine("usage: FuplaExample <diagram.fup> [text]");
                 return 2;
             }
 
@@ -50,6 +53,22 @@ namespace ZALRIVO.PG5.Fupla.Example
             foreach (SymbolInfo symbol in file.EnumerateUsedSymbols())
             {
                 Console.WriteLine("Symbol {0} {1} {2}", symbol.Name, symbol.Type, symbol.AddressExpression);
+            }
+
+            if (args.Length == 2)
+            {
+                var finder = new FindHelper(file, new LibraryManager());
+                foreach (FindOptions.FindIn field in Enum.GetValues(typeof(FindOptions.FindIn)))
+                {
+                    finder.Options.SetFindInState(field, true);
+                }
+                finder.Options.SearchString = args[1];
+                finder.FindInFile();
+                for (HitPosition hit = finder.GetNextResult(); hit != null; hit = finder.GetNextResult())
+                {
+                    Console.WriteLine("Found in {0} ({1}): {2}", BlockHelper.GetPositionDescription(file, hit.FieldPos.FuplaId),
+                        hit.FieldPos.Pos, hit.Value);
+                }
             }
 
             string copy = Path.ChangeExtension(args[0], ".copy.fup");

@@ -128,9 +128,6 @@ namespace ElveRo.PG5.Importer
     /// </summary>
     public class PcdImporter
     {
-        /// <summary>ScopeID given to symbols whose line has none.</summary>
-        public int DefaultScopeId { get; set; }
-
         /// <summary>Adds the symbols of the file (names already present are skipped); returns how many were added, -1 when the file is missing.</summary>
         public int OpenFile(string path, SymbolDataBase symbolDb)
         {
@@ -153,7 +150,7 @@ namespace ElveRo.PG5.Importer
                     ["Type"] = fields.Length > 1 ? fields[1].Trim() : string.Empty,
                     ["Expression"] = fields.Length > 2 ? fields[2].Trim() : string.Empty,
                     ["Comment"] = fields.Length > 3 ? fields[3].Trim().TrimStart(';').TrimStart() : string.Empty,
-                    ["ScopeID"] = fields.Length > 4 && fields[4].Trim().Length > 0 ? fields[4].Trim() : DefaultScopeId.ToString(CultureInfo.InvariantCulture)
+                    ["ScopeID"] = fields.Length > 4 && fields[4].Trim().Length > 0 ? fields[4].Trim() : "0"
                 };
                 count += symbolDb.InsertValues(values, true) != 0 ? 1 : 0;
             }

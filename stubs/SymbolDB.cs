@@ -75,10 +75,10 @@ namespace ElveRo.PG5.SymbolDB
         public DataTable SymbolTable => Tables["Symbol"];
 
         /// <summary>Items of table and text symbols (SymbolID, Index, InitValue, Comment).</summary>
-        public DataTable DBItemTable => Tables["DBItem"];
+        internal DataTable DBItemTable => Tables["DBItem"];
 
         /// <summary>Uses of symbols by diagram elements (SymbolID, ContainerID, ItemID, Tag).</summary>
-        public DataTable ReferenceTable => Tables["Reference"];
+        internal DataTable ReferenceTable => Tables["Reference"];
 
         /// <summary>
         /// Splits an expression into base (<paramref name="bitString"/>, in <paramref name="address"/>
@@ -294,25 +294,21 @@ namespace ElveRo.PG5.SymbolDB
 
         public bool TemplateDB { get; set; }
 
-        public string Owner { get; private set; } = string.Empty;
-
-        /// <summary>True for a diagram/template database, false for a controller one.</summary>
-        public bool IsLocal { get; private set; }
-
-        public bool IsInitialized { get; private set; }
-
-        /// <summary>Empties the database.</summary>
+        /// <summary>Empties the database (whether it is a diagram's or a controller's has no use in this stand-in).</summary>
         public void Init(bool isLocal)
         {
             _data = new Symbols();
-            IsLocal = isLocal;
-            IsInitialized = false;
         }
 
-        /// <summary>Sets the owner file (the callers' flag has no use in this stand-in).</summary>
-        public void SetOwner(string fileName, bool flag) => Owner = fileName ?? string.Empty;
+        /// <summary>Names the owner file; this stand-in keeps nothing of it.</summary>
+        public void SetOwner(string fileName, bool flag)
+        {
+        }
 
-        public void SetInitialized() => IsInitialized = true;
+        /// <summary>Marks the database filled; this stand-in keeps nothing of it.</summary>
+        public void SetInitialized()
+        {
+        }
 
         public DataSet GetDataSet() => _data;
 

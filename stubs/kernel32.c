@@ -43,8 +43,8 @@ static int copy_out(const char *value, char *ret, int size)
 
 /* Looks up key in [section] of an INI file (names compared without case). Returns the number of
  * characters copied (at most size-1); the default value when the file, section or key is absent. */
-int GetPrivateProfileStringA(const char *section, const char *key, const char *defValue,
-                             char *retValue, int size, const char *filePath)
+int GetPrivateProfileString(const char *section, const char *key, const char *defValue,
+                            char *retValue, int size, const char *filePath)
 {
     char line[4096];
     int inSection = 0;
@@ -92,13 +92,6 @@ int GetPrivateProfileStringA(const char *section, const char *key, const char *d
     }
     fclose(file);
     return copy_out(def, retValue, size);
-}
-
-/* .NET looks for the exact name first, then the "A" variant; both are exported. */
-int GetPrivateProfileString(const char *section, const char *key, const char *defValue,
-                            char *retValue, int size, const char *filePath)
-{
-    return GetPrivateProfileStringA(section, key, defValue, retValue, size, filePath);
 }
 
 /* Monotonic counter in nanoseconds; returns nonzero (TRUE). */

@@ -266,10 +266,14 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			var wrapper = new FuplaModelServiceWrapper();
 			wrapper.NewReport += reports.Add;
 
-			Assert.IsNotNull(wrapper.Load<FuplaFile>(path));
-			Assert.IsInstanceOf<InvalidConnectorPosition>(reports[0]);
+			FuplaFile file = wrapper.Load<FuplaFile>(path);
+			CollectionAssert.AreEqual(
+				new[] { typeof(InvalidConnectorPosition), typeof(InvalidConnectorIoType), typeof(InvalidCommentDefinition), typeof(InvalidLabelDefinition) },
+				reports.Select(report => report.GetType()).ToList());
 			Assert.AreEqual("Invalid connector position: 2 x 0 34 3", reports[0].LocalizedMessage);
 			Assert.AreEqual(path, reports[0].FileName);
+			// The good connector of the section is still read.
+			Assert.AreEqual(1, file.EnumerateElements<Connector>().Count());
 		}
 	}
 }

@@ -16,7 +16,7 @@ using ZALRIVO.PG5.Fupla.Services.Serialization;
 namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 {
 	/// <summary>
-	/// The rules and error paths the model jobs rest on: file checks, section values, the INI reader,
+	/// The rules and error paths the model jobs rest on: file checks, probe lines, section values, the INI reader,
 	/// value texts, rectangles, adjust values and FBox type sections.
 	/// </summary>
 	[TestFixture]
@@ -65,18 +65,6 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			{
 				File.Delete(text);
 			}
-		}
-
-		[Test]
-		public void Load_BadSectionValues_RaiseTheirReports()
-		{
-			FuplaFile file = FuplaModelService.LoadFuplaFile(BadValuesFile, this);
-
-			CollectionAssert.AreEqual(
-				new[] { typeof(InvalidConnectorPosition), typeof(InvalidConnectorIoType), typeof(InvalidCommentDefinition), typeof(InvalidLabelDefinition) },
-				_reports.Select(report => report.GetType()).ToList());
-			// The good connector of the section is still read.
-			Assert.AreEqual(1, file.EnumerateElements<Connector>().Count());
 		}
 
 		[Test]

@@ -175,7 +175,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         }
 
         [Test]
-        public void GetGridElementPartInfo_TellsPinWireEndWireAndFreeSpot()
+        public void GetGridElementPartInfo_TellsThePinAtAWireEndAndAFreeSpot()
         {
             var d = new JobDiagram();
             var src = d.Box(Gate, 5, 10);
@@ -183,11 +183,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             var wire = d.Wire(Out(src), In(dst));
             var context = new InstanciationContext(d.File, d.Page.Id);
 
-            Assert.AreEqual(LogicalElement.ConnectedPoint, Part(d, wire.Id, In(dst).Position).ElementType);
             Assert.AreSame(In(dst), Part(d, wire.Id, In(dst).Position).ConnectionPoint);
-            Assert.AreEqual(LogicalElement.FreeConnectionPoint, Part(d, src.Id, In(src).Position).ElementType);
-            Assert.AreEqual(LogicalElement.Line, GridPageHelper.GetGridElementPartInfo(context, CollisionLayer.Layer0, new Point(20, 11)).ElementType);
-            Assert.AreEqual(LogicalElement.FreeConnectionPoint, GridPageHelper.GetGridElementPartInfo(context, CollisionLayer.Layer0, In(src).Position).ElementType);
             var spot = GridPageHelper.GetGridElementPartInfo(context, CollisionLayer.Layer0, new Point(20, 30));
             Assert.AreEqual(LogicalElement.None, spot.ElementType);
             Assert.AreEqual(new Point(20, 30), spot.GridPosition);

@@ -20,21 +20,18 @@ namespace ZALRIVO.PG5.Fupla.Router
         #region Inner classes
 
         /// <summary>
-        /// A routed connection before it becomes a line: its ends and every grid node it passes.
+        /// A routed connection before it becomes a line: its network and ends, and every grid node
+        /// it passes.
         /// </summary>
         private class WirePath
         {
-            public WirePath(FuplaId networkId, ConnectionPoint start, ConnectionPoint end, List<Point> nodes)
+            public WirePath(LineDefinition definition, List<Point> nodes)
             {
-                NetworkId = networkId;
-                Start = start;
-                End = end;
+                Definition = definition;
                 Nodes = nodes;
             }
 
-            public FuplaId NetworkId { get; private set; }
-            public ConnectionPoint Start { get; private set; }
-            public ConnectionPoint End { get; private set; }
+            public LineDefinition Definition { get; private set; }
             public List<Point> Nodes { get; private set; }
         }
 
@@ -166,7 +163,7 @@ namespace ZALRIVO.PG5.Fupla.Router
                 return false;
             }
             grid.AddWire(nodes);
-            paths.Add(new WirePath(connection.NetworkId, connection.ConnectionStart, connection.ConnectionEnd, nodes));
+            paths.Add(new WirePath(connection, nodes));
             return true;
         }
 
@@ -257,7 +254,7 @@ namespace ZALRIVO.PG5.Fupla.Router
                 }
                 treeNodes.AddRange(nodes);
                 grid.AddWire(nodes);
-                treePaths.Add(new WirePath(network.Id, terminal, joinPoint, nodes));
+                treePaths.Add(new WirePath(new LineDefinition(network.Id, terminal, joinPoint), nodes));
             }
 
             paths.AddRange(treePaths);
@@ -282,11 +279,12 @@ namespace ZALRIVO.PG5.Fupla.Router
             for (int p = 0; p < paths.Count; p++)
             {
                 WirePath path = paths[p];
+                LineDefinition line = path.Definition;
                 int index = path.Nodes.IndexOf(node);
                 if (index > 0 && index < path.Nodes.Count - 1)
                 {
-                    paths[p] = new WirePath(path.NetworkId, path.Start, middle, path.Nodes.GetRange(0, index + 1));
-                    paths.Add(new WirePath(path.NetworkId, middle, path.End, path.Nodes.GetRange(index, path.Nodes.Count - index)));
+                    paths[p] = new WirePath(new LineDefinition(line.NetworkId, line.ConnectionStart, middle), path.Nodes.GetRange(0, index + 1));
+                    paths.Add(new WirePath(new LineDefinition(line.NetworkId, middle, line.ConnectionEnd), path.Nodes.GetRange(index, path.Nodes.Count - index)));
                     return;
                 }
             }
@@ -300,9 +298,9 @@ namespace ZALRIVO.PG5.Fupla.Router
         private static IEnumerable<RoutedNetwork> createResult(List<WirePath> paths, Dictionary<int, List<AnchorPoint>> anchorsByNetwork)
         {
             return paths
-                .GroupBy(path => (int)path.NetworkId)
+                .GroupBy(path => (int)path.Definition.NetworkId)
                 .Select(group => new RoutedNetwork(
-                    group.First().NetworkId,
+                    group.First().Definition.NetworkId,
                     group.Select(createLine).ToList(),
                     anchorsByNetwork.TryGetValue(group.Key, out List<AnchorPoint> anchors) ? anchors : new List<AnchorPoint>()))
                 .ToList();
@@ -316,9 +314,9 @@ namespace ZALRIVO.PG5.Fupla.Router
             List<Point> nodes = path.Nodes;
             if (nodes.Count == 1)
             {
-                return Line.CreateNullLine(path.Start, path.End);
+                return Line.CreateNullLine(path.Definition.ConnectionStart, path.Definition.ConnectionEnd);
             }
-            var line = new Line { ConnectionStart = path.Start, ConnectionEnd = path.End };
+            var line = new Line { ConnectionStart = path.Definition.ConnectionStart, ConnectionEnd = path.Definition.ConnectionEnd };
             Point corner = nodes[0];
             for (int i = 1; i < nodes.Count; i++)
             {

@@ -227,7 +227,7 @@
 
    public Size GetPathEndOffset()
    {
-    // Sums every segment's offset. For example Right 5 then Up 3 gives (5,3), which added to the
+    // Sums every segment's offset. For example Right 5 then Down 3 gives (5,3), which added to the
     // start position must equal the end position for a well-formed path.
     return _linePath.Aggregate ( new Size (), ( current, segment ) => current + segment.GetOffset () );
    }

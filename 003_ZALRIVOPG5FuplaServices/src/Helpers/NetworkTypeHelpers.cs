@@ -42,8 +42,8 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
             NetworkIoType.Source, NetworkIoType.DoOut };
 
         /// <summary>
-        /// The kind at the other end of a connection: an input kind for an output kind and back;
-        /// other kinds (OutputOutput, nodes...) stay as they are.
+        /// The kind at the other end of a connection: an input kind for an output kind and back
+        /// (a label for a node and back); other kinds (OutputOutput, Continuation...) stay as they are.
         /// </summary>
         public static NetworkIoType InvertedIoType( NetworkIoType ioType )
         {

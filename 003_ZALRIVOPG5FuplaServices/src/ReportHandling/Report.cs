@@ -10,13 +10,11 @@ namespace ZALRIVO.PG5.Fupla.Services.ReportHandling
         {
             Source = source;
             Number = number;
-            Level = level;
             Parameters = parameters ?? new object[0];
         }
 
         public ReportSource Source { get; private set; }
         public int Number { get; private set; }
-        public ReportLevel Level { get; private set; }
         public object[] Parameters { get; private set; }
 
         /// <summary>

@@ -104,12 +104,13 @@ namespace ZALRIVO.PG5.Fupla.Libraries.Serialization
         }
 
         /// <summary>
-        /// An item of a box section key that could not be read.
+        /// An item of a box section key that could not be read; its number is past those of the
+        /// model's own reports (FuplaModelReportNumber).
         /// </summary>
         private sealed class FBoxTypeReport : Report
         {
             public FBoxTypeReport(string sectionName, string key, string item)
-                : base(ReportSource.Model, 1, ReportLevel.Warning, sectionName, key, item)
+                : base(ReportSource.Model, 100, ReportLevel.Warning, sectionName, key, item)
             {
                 LocalizedMessage = String.Format("[{0}] {1}: cannot read \"{2}\"", sectionName, key, item);
             }

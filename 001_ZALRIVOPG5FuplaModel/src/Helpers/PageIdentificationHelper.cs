@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Services;
@@ -39,7 +40,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
             if (block == null)
                 return null;
 
-            var pages = model.EnumerateElements<FuplaPage>(block.Id).Where(pge => pge.IsNavigable).ToList();
+            var pages = getNavigablePages(model, block);
 
             if (pageIdInt < 0 || pageIdInt >= pages.Count)
                 return null;
@@ -60,8 +61,15 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
             if (block == null)
                 return string.Empty;
 
-            var pages = model.EnumerateElements<FuplaPage>(block.Id).Where(pge => pge.IsNavigable).ToList();
-            return string.Format("{0}_{1}", block.SymbolId, pages.FindIndex(pge => pge.Id == pageId));
+            return string.Format("{0}_{1}", block.SymbolId, getNavigablePages(model, block).FindIndex(pge => pge.Id == pageId));
+        }
+
+        /// <summary>
+        /// The block's navigable pages, in order: the index in a page identification counts these.
+        /// </summary>
+        private static List<FuplaPage> getNavigablePages(IFuplaModel model, FuplaBlock block)
+        {
+            return model.EnumerateElements<FuplaPage>(block.Id).Where(pge => pge.IsNavigable).ToList();
         }
 
         #endregion

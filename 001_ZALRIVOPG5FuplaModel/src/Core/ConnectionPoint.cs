@@ -155,10 +155,10 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         }
 
         /// <summary>
-        /// Copies through the public MediaType getter, so a dynamic type resolved from the source
-        /// owner is fixed into the copy instead of staying any. Connected elements are not copied.
+        /// Copies the declared media type, so a type of any keeps deferring to the new owner.
+        /// Connected elements are not copied.
         /// </summary>
-        protected ConnectionPoint(IConnectableModelElement owner, ConnectionPoint src): this(src.ioDescriptor, owner, src.Index, src.stretchIndex, src.maxStretch, src.BusNumber, src._maxConnectedElements, src.MediaType, src.IoType, src.IsNetworkEnd, src.IsConstructionPoint, src.IsInvertible)
+        protected ConnectionPoint(IConnectableModelElement owner, ConnectionPoint src): this(src.ioDescriptor, owner, src.Index, src.stretchIndex, src.maxStretch, src.BusNumber, src._maxConnectedElements, src._mediaType, src.IoType, src.IsNetworkEnd, src.IsConstructionPoint, src.IsInvertible)
         {
             IsDeleted = src.IsDeleted;
             Inverted = src.Inverted;

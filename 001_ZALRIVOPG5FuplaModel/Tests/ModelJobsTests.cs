@@ -219,6 +219,11 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			Assert.AreEqual(0, fromElements.EnumerateElements<Line>().Count());
 			Assert.AreEqual(2, selection.Count);
 			Assert.AreEqual(1, file.CreateTemplateFromPageElements(new[] { box.Id, line.Id }, false, true).EnumerateElements<FBox>().Count());
+			// A block copy gets its own symbol, with the type and comment of the source.
+			var blockCopy = (FuplaBlock)block.DeepCopy(new DeepCopyContext(MacroIdAllocationStrategy.DefaultNew, file));
+			Assert.AreNotEqual(block.SymbolId, blockCopy.SymbolId);
+			Assert.AreEqual(BlockType.COB, blockCopy.Type);
+			Assert.AreEqual(block.Comment, blockCopy.Comment);
 		}
 
 		[Test]

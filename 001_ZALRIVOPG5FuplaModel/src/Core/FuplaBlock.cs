@@ -179,7 +179,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
       // sharing this block's one, and its own condition object.
       var copy = (FuplaBlock)base.DeepCopy(elementIdsSubSet, context);
 
-      _symbolMgr = null; // will be set later, to avoid multiple .Clone...
+      copy._symbolMgr = _symbolMgr; // shares the source manager until SetSymbolManager assigns another one
       copy.SymbolId = copy._symbolMgr.CreateBlockSymbol(Type, _xobBlockValue, Comment);
       // The condition is copied rather than shared, so editing the copy's condition leaves the
       // source untouched.

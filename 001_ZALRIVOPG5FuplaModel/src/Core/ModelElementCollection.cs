@@ -144,7 +144,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool MoveElementBefore(FuplaId elementBeforeId, FuplaId elementToMoveId)
         {
             IModelElement elementBefore, elementToMove;
-            if (!TryGetValidElement(elementBeforeId, out elementBefore) || !TryGetValidElement(elementToMoveId, out elementToMove))
+            if (!TryGetValidElement(elementBeforeId, out elementBefore) || !TryGetValidElement(elementToMoveId, out elementToMove) || elementBefore == null || elementToMove == null)
             {
                 return false;
             }
@@ -160,7 +160,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool MoveElementAfter(FuplaId elementAfterId, FuplaId elementToMoveId)
         {
             IModelElement elementToMove;
-            if (!IsValid(elementAfterId) || !TryGetValidElement(elementToMoveId, out elementToMove))
+            if (!IsValid(elementAfterId) || !TryGetValidElement(elementToMoveId, out elementToMove) || elementToMove == null)
             {
                 return false;
             }
@@ -184,7 +184,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool MoveElementUp(FuplaId elementToMoveId)
         {
             IModelElement elementToMove;
-            if (!TryGetValidElement(elementToMoveId, out elementToMove))
+            if (!TryGetValidElement(elementToMoveId, out elementToMove) || elementToMove == null)
             {
                 return false;
             }
@@ -204,7 +204,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool MoveElementDown(FuplaId elementToMoveId)
         {
             IModelElement elementToMove;
-            if (!TryGetValidElement(elementToMoveId, out elementToMove))
+            if (!TryGetValidElement(elementToMoveId, out elementToMove) || elementToMove == null)
             {
                 return false;
             }
@@ -231,7 +231,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool MoveElementInPlaceOf(FuplaId refElementId, FuplaId elementToMoveId)
         {
             IModelElement elementBefore, elementToMove;
-            if (!TryGetValidElement(refElementId, out elementBefore) || !TryGetValidElement(elementToMoveId, out elementToMove))
+            if (!TryGetValidElement(refElementId, out elementBefore) || !TryGetValidElement(elementToMoveId, out elementToMove) || elementBefore == null || elementToMove == null)
             {
                 return false;
             }

@@ -63,7 +63,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
         public bool IsIndexed
         {
             // A symbol is indexed when either its name or its address text holds '[', ']' or '+'.
-            get { return Name.IndexOfAny(indexationChars) != -1 || AddressExpression.IndexOfAny(indexationChars) != -1; }
+            get
+            {
+                return (Name != null && Name.IndexOfAny(indexationChars) != -1)
+                    || (AddressExpression != null && AddressExpression.IndexOfAny(indexationChars) != -1);
+            }
         }
 
         public SymbolInfo(int id, string name, SymbolScope scope, string type, string addressExpression, string comment, string tags)
@@ -170,6 +174,19 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
                 && string.Equals(Comment, item.Comment, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(Tags, item.Tags, StringComparison.OrdinalIgnoreCase)
                 && TextDbContent.Equals(item.TextDbContent);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = Id;
+                hash = hash * 31 + (Name != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Name) : 0);
+                hash = hash * 31 + Scope.GetHashCode();
+                hash = hash * 31 + MediaType.GetHashCode();
+                hash = hash * 31 + (AddressExpression != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(AddressExpression) : 0);
+                return hash;
+            }
         }
     }
 }

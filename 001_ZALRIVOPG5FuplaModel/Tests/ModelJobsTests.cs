@@ -15,7 +15,7 @@ using ZALRIVO.PG5.Fupla.Services.ReportHandling;
 namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 {
 	/// <summary>
-	/// The model jobs M2 (saving), M3/M4 (Base64), M7, M8, M10, M11, M15 and M16, each run the way the editor calls them.
+	/// The model jobs M2 (saving), M3/M4 (Base64), M7, M8, M9, M10, M11, M15 and M16, each run the way the editor calls them.
 	/// </summary>
 	[TestFixture]
 	public class ModelJobsTests
@@ -158,6 +158,23 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			LineSegment moved;
 			Assert.AreEqual(input.Position, line.MoveSegment(line.LinePath[2].ItemId, 2, out moved).EnumerateLinePoints().Last());
 			Assert.AreEqual(new Point(12, 7), line.StretchOrShrinkConnectionPointSegment(input, new Point(0, 2)).EnumerateLinePoints().Last());
+		}
+
+		[Test]
+		public void M9_SymbolOfTwoParametersOfABox_StaysInUseWhenOneLetsGo()
+		{
+			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
+			var file = Build(out block, out page, out box, out conn, out line);
+			var type = new FBoxType();
+			new FBoxTypeFormatter(null).Deserialize("REG", new Dictionary<string, string> { { "S", "R,Register,0;W,Register,0" } }, type, null);
+			var regs = file.CreateFBox(type);
+			file.AddElement(page.Id, regs, true);
+			int symbolId = file.CreateSymbol(new SymbolInfo(0, "Level", SymbolScope.Page, "R", "100", "", ""));
+			foreach (var param in regs.StaticParams.Values.ToList())
+				Assert.IsTrue(file.SetPropertyValue(regs.Id, param.ItemId, CorePropertyTag.Symbol, symbolId));
+
+			Assert.IsTrue(file.SetPropertyValue(regs.Id, regs.StaticParams.Values.Last().ItemId, CorePropertyTag.Symbol, 0));
+			Assert.IsFalse(file.DeleteSymbol(symbolId), "R still uses it");
 		}
 
 		[Test]

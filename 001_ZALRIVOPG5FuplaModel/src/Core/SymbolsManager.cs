@@ -1012,6 +1012,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
             private readonly SymbolDataBase symbolDb;
             private readonly ReferenceInfos parentSymbolRefInfo;
             private readonly HashSet<FuplaId> containerIds = new HashSet<FuplaId>();
+            private readonly HashSet<Tuple<FuplaId, ItemId, CorePropertyTag>> itemReferences = new HashSet<Tuple<FuplaId, ItemId, CorePropertyTag>>();
 
             #endregion Fields
 
@@ -1090,6 +1091,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
                 // The container is recorded here and on every ancestor, so parents count
                 // references through their children.
                 containerIds.Add(containerId);
+                itemReferences.Add(Tuple.Create(containerId, itemId, tag));
                 symbolDb.AddSymbolReference(SymbolId, (int)containerId, (int)itemId, tag);
 
                 if (parentSymbolRefInfo != null)
@@ -1106,7 +1108,11 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
             /// <param name="tag">The CorePropertyTag<see cref="CorePropertyTag"/> that has the reference</param>
             public void RemoveReference(FuplaId containerId, ItemId itemId, CorePropertyTag tag)
             {
-                containerIds.Remove(containerId);
+                itemReferences.Remove(Tuple.Create(containerId, itemId, tag));
+                if (!itemReferences.Any(reference => reference.Item1.Equals(containerId)))
+                {
+                    containerIds.Remove(containerId);
+                }
                 symbolDb.DeleteSymbolReference(SymbolId, (int)containerId, (int)itemId, tag);
 
                 if (parentSymbolRefInfo != null)

@@ -48,9 +48,9 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
                 {
                     return;
                 }
-                // A basic page or a group title closes any open group, so a new title starts its
-                // own group at the top level.
-                if (fuplaPage.PageType == PageType.BasicPage || fuplaPage.PageType == PageType.GroupTitle)
+                // A basic page or a group title of another group closes any open group, so a new
+                // title starts its own group at the top level.
+                if (fuplaPage.PageType == PageType.BasicPage || (fuplaPage.PageType == PageType.GroupTitle && (_pageGroup == null || fuplaPage.GroupId != _pageGroup.GroupId)))
                 {
                     _pageGroup = null;
                 }

@@ -405,8 +405,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
 
             string arraySizeValue = fields[(int)ResourceFields.ArraySize];
             int arraySize = 1;
-            // Only sizes above 1 are rewritten; -1, 0, 1, empty or non-numeric values all end up
-            // as "-1", so a size of zero is not kept.
+            // Only sizes above 1 are rewritten; a size of zero is kept as a variable array, and
+            // -1, 1, empty or non-numeric values all end up as "-1".
             if (!string.IsNullOrEmpty(arraySizeValue) && int.TryParse(arraySizeValue, out arraySize) && arraySize > 1)
             {
                 // Convert the expression to use the simple address.
@@ -424,7 +424,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
             }
             else
             {
-                arraySizeValue = "-1"; // default value, the symbol is not an array
+                arraySizeValue = int.TryParse(arraySizeValue, out arraySize) && arraySize == 0 ? "0" : "-1"; // zero keeps the variable array, otherwise default value, the symbol is not an array
             }
 
             // Format the symbol using the DB importer format.

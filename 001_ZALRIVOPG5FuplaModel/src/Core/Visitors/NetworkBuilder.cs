@@ -109,7 +109,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core.Visitors
                     {
                         currentSegmentsDict.Remove(e.Pt.Y, e.Segment);
 
-                        if (e.Segment.Prev == null)
+                        if (e.Segment.Prev == null && !segmentHeads.Contains(e.Segment))
                         {
                             segmentHeads.Add(e.Segment);
                         }

@@ -231,10 +231,9 @@ namespace ZALRIVO.PG5.Fupla.Model.CoreGraphic
                 }
                 this.IsUserSelectable = fbox.IsUserSelectable;
                 this.Height = fbox.Height;
-                this.Picture = null;
                 // The bitmap lookup fills the picture position and size fields by reference; the
-                // returned file name is held only in a local.
-                string picfile = macro.GetBitmapFileName(ref this.PicPosX, ref this.PicPosY, ref this.PicWidth, ref this.PicHeight);
+                // returned file name becomes the picture.
+                this.Picture = macro.GetBitmapFileName(ref this.PicPosX, ref this.PicPosY, ref this.PicWidth, ref this.PicHeight);
 
             }
         }

@@ -78,14 +78,14 @@ namespace ZALRIVO.PG5.Fupla.Model.CoreGraphic
             }
 
             // Priority to the right end of horizontal segment and the top of any vertical segment
-            cmp = event2.IsLeftEndPoint.CompareTo( this.IsLeftEndPoint );
+            cmp = this.IsLeftEndPoint.CompareTo( event2.IsLeftEndPoint );
             if ( cmp != 0 ) {
                 return cmp;
             }
 
             bool isThisVSegment = this.EventType == EventType.VSegment;
             bool isEvent2VSegment = event2.EventType == EventType.VSegment;
-            // Swapped again so a vertical event (true) sorts before a horizontal one (false).
+            // Swapped so a vertical event (true) sorts before a horizontal one (false).
             cmp = isEvent2VSegment.CompareTo( isThisVSegment );
             if ( cmp != 0 ) {
                 return cmp;

@@ -163,8 +163,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Helpers
                                 // Pt1 is kept as the end with the smaller Y. The range test
                                 // against Pt1.Y and Pt2.Y later relies on this order.
                                 PrbSweepSegment sweepSegment = pt.Y < lastPt.Y ? new PrbSweepSegment(pt, lastPt, line, network) : new PrbSweepSegment(lastPt, pt, line, network);
-                                scanEventsList.Add(new PrbSweepEvent(pt, sweepSegment, true));
-                                scanEventsList.Add(new PrbSweepEvent(lastPt, sweepSegment, false));
+                                scanEventsList.Add(new PrbSweepEvent(sweepSegment.Pt1, sweepSegment, true));
+                                scanEventsList.Add(new PrbSweepEvent(sweepSegment.Pt2, sweepSegment, false));
                             }
                             else if (pt.Y == lastPt.Y) // segment is vertical
                             {

@@ -135,6 +135,13 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             FBoxIoReplacementHelper.RevertConnectionPointsMigration(migration);
             Assert.AreEqual(0, LinesAt(In(box, 1)).Count);
             Assert.AreEqual(1, LinesAt(oldA).Count);
+
+            // A type without the static parameter R still takes the constant and the adjust value.
+            var bare = d.NewBox(Type("BARE", "In=B,Binary,0,0", "Out=Q,Binary,0,0", "Width=4", "C=K,Analog,Register+Constant,0", "Adj=T,0,X,Time,Signed,None,0:100,5,,,"), 20, 10);
+            Assert.AreEqual(GridProcessStatus.Success, helper.ReplaceFBoxInstance(box.Id, bare, null, Log(), out incomplete));
+            Assert.IsTrue(incomplete);
+            Assert.AreEqual(6, bare.ConstantParams.Values.Single().SymbolId);
+            Assert.AreEqual(42, bare.AdjustParams.Values.Single().Value);
         }
 
         [Test]

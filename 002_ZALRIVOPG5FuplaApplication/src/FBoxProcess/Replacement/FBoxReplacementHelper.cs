@@ -167,12 +167,12 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Replacement
 
             // Each copy runs in non-strict mode, so every parameter that matches is still copied.
             // The flag only reports that some source parameter had no counterpart. The || keeps an
-            // earlier false, but later copies still run because the left side is the flag, not a
-            // call.
+            // earlier true, and later copies still run because the left side is the call, not the
+            // flag.
             incompletePropertyPaste = !CopyPasteStaticParams(original, newFBox, false);
-            incompletePropertyPaste = incompletePropertyPaste || !CopyPastePredefinedIndexedSymbolRefs(original, newFBox, false);
-            incompletePropertyPaste = incompletePropertyPaste || !CopyPasteAdjustParams(original, newFBox, false);
-            incompletePropertyPaste = incompletePropertyPaste || !CopyPasteConstantParams(original, newFBox, false);
+            incompletePropertyPaste = !CopyPastePredefinedIndexedSymbolRefs(original, newFBox, false) || incompletePropertyPaste;
+            incompletePropertyPaste = !CopyPasteAdjustParams(original, newFBox, false) || incompletePropertyPaste;
+            incompletePropertyPaste = !CopyPasteConstantParams(original, newFBox, false) || incompletePropertyPaste;
 
             // The new block is added before the original is deleted. While connection points
             // migrate, both blocks exist, so each wire has a target to move to.

@@ -169,6 +169,8 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             find.Options.MatchCase = false;
             find.Options.WholeWord = true;
             CollectionAssert.AreEqual(new[] { "Pump control>X control", "pump start>X start" }, Search(find));
+            find.Options.SearchString = "pump (";
+            CollectionAssert.IsEmpty(Search(find)); // plain text, not a pattern
         }
 
         [Test]

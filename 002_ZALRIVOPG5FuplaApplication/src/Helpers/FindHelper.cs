@@ -371,27 +371,21 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             else
             {
                 // if we search a string and this string shall be found as standalone only,
-                // string must be encapsulated in "\b" only reserved chars of Regex that are
-                // not used as wildcards here shall be replaced.
-                // all others shall be used unchanged
+                // string must be encapsulated in "\b". The reserved chars of Regex in it are
+                // escaped first, so it is matched as plain text.
                 if (Options.WholeWord)
-                    _regstr = string.Format(@"\b{0}\b", Options.SearchString);
+                    _regstr = string.Format(@"\b{0}\b", replaceReservedChars(Options.SearchString));
                 else
-                    _regstr = string.Format(@"{0}", Options.SearchString);
-
-                // Escaping runs after the word-boundary markers are added. Those markers use a
-                // backslash and "b", which are not in the escaped set, so they keep their regex
-                // meaning.
-                _regstr = replaceReservedChars(_regstr);
+                    _regstr = string.Format(@"{0}", replaceReservedChars(Options.SearchString));
             }
             return SearchError.Ok;
         }
 
         private string replaceReservedChars(string s)
         {
-            // Only these five characters are escaped. All other regex syntax in the search string
-            // is passed through to Regex unchanged.
-            char[] charlist = { '*', '?', '+', '[', ']' };
+            // Only these characters are escaped. They are the regex syntax characters, so the
+            // search string is matched as plain text.
+            char[] charlist = { '*', '?', '+', '[', ']', '\\', '(', ')', '.', '^', '$', '|', '{', '}', '#' };
             StringBuilder sb = new StringBuilder();
 
             for (int i = 0; i < s.Length; i++)

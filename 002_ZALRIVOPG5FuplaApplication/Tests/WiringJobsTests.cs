@@ -56,6 +56,11 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreEqual(Status.IncompatibleMediaTypes, GridPageHelper.AreConnectable(File, Pin("CMP 3", "X"), new[] { t }));
             Assert.AreEqual(Status.Valid, GridPageHelper.AreConnectable(File, Pin("AND 2", "A"), new[] { t }));
             Assert.IsFalse(GridPageHelper.AreIoTypesCompatible(Pin("AND 2", "Q"), Pin("AND 4", "Q")));
+            // A network without media between a binary and an analog one does not hide their clash.
+            var d = new JobDiagram();
+            Network analog = d.Net();
+            d.Wire(analog, d.Point(analog, 5, 21), JobDiagram.In(d.Box(JobDiagram.Type("AIN", "In=A,Analog,0,0", "Width=4"), 15, 20)));
+            Assert.AreEqual(Status.IncompatibleMediaTypes, GridPageHelper.AreConnectable(new[] { t, d.Net(), analog }));
         }
 
         [Test]

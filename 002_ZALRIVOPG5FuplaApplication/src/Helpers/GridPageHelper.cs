@@ -364,8 +364,9 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                 if (!ConnectionPointHelper.AreCompatible(newMediaType, mediaType))
                     return ConnectabilityStatus.IncompatibleMediaTypes;
 
-                // The last media type seen becomes the reference for the next network.
-                mediaType = newMediaType;
+                // The last defined media type seen becomes the reference for the next network.
+                if (newMediaType != NetworkMediaType.Undefined)
+                    mediaType = newMediaType;
 
                 // This is checked inside the loop so it stops at the first conflict. Any number of
                 // plain outputs is fine. Two exclusive outputs, or one exclusive plus one plain,

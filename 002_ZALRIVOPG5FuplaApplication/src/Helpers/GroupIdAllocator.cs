@@ -15,6 +15,9 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         [DllImport("KERNEL32")]
         private static extern bool QueryPerformanceCounter (out long lpPerformanceCount);
 
+        private static readonly object _groupIdLock = new object();
+        private static long _lastCount;
+
         /// <summary>
         /// Generate a unique group ID
         /// </summary>
@@ -23,6 +26,14 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         {
             long count;
             QueryPerformanceCounter(out count);
+            lock (_groupIdLock)
+            {
+                if (count <= _lastCount)
+                {
+                    count = _lastCount + 1;
+                }
+                _lastCount = count;
+            }
             // The cast keeps only the low 32 bits of the counter. For example, a count of
             // 0x100000005 gives 5.
             int groupId = (int)count;

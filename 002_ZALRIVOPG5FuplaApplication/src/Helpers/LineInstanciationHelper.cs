@@ -328,6 +328,10 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                             {
                                 modelActionInfos.Add(new ModelActionInfo(newEl.Id,ModelActionType.Add));
                             }
+                            else
+                            {
+                                return null;
+                            }
                             connPointResult = newEl.ConnectionPoints.FindFirst<ConnectionPoint>();
                         }
                         foreach (var newEl in nonSplittableElements)

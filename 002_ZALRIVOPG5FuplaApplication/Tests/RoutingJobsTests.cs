@@ -76,6 +76,21 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreSame(between, d.LineBetween(Out(box), In(dst)));
             Assert.AreEqual(new Point(27, 15), between.EnumeratePath().First());
             Assert.AreEqual(In(dst).Position, between.EnumeratePath().Last());
+
+            // Box, junction and the box it feeds move; the junction also feeds a box that stays.
+            var e = new JobDiagram();
+            var a = e.Box(Gate, 10, 10);
+            var b = e.Box(Gate, 24, 10);
+            var stays = e.Box(Gate, 24, 20);
+            var network = e.Net();
+            var junction = new AnchorPoint(new Point(18, 11));
+            e.File.AddElement(network.Id, junction, true);
+            e.Wire(network, Out(a), junction.ConnectionPoint);
+            e.Wire(network, junction.ConnectionPoint, In(b));
+            e.Wire(network, junction.ConnectionPoint, In(stays), new Point(18, 21));
+            Assert.IsTrue(Move(e, new Point(2, 0), Log(), a.Id, junction.Id, b.Id));
+            Assert.IsTrue(e.IsWired(junction.ConnectionPoint, In(b)));
+            Assert.IsTrue(e.IsWired(junction.ConnectionPoint, In(stays)));
         }
 
         [Test]

@@ -196,8 +196,16 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 
                                 if (!rerouteLine)
                                 {
-                                    // No reroute needed, stretch may be done after moving
-                                    movedOriginalLinesConnectionPoints.Add(attachedLine.Id, networkCp);
+                                    // A line whose both ends move cannot be stretched from one end only: reroute it
+                                    if (movedOriginalLinesConnectionPoints.ContainsKey(attachedLine.Id))
+                                    {
+                                        rerouteLine = true;
+                                    }
+                                    else
+                                    {
+                                        // No reroute needed, stretch may be done after moving
+                                        movedOriginalLinesConnectionPoints.Add(attachedLine.Id, networkCp);
+                                    }
                                 }
                             }
                             if (rerouteLine)

@@ -67,14 +67,14 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                         }
                     }
 
-                    if (merged != null)
+                    if (merged == null) //The lines cannot be merged - keep both lines and the connectionpoint
+                        return;
+
+                    // The merged line is added before the originals are deleted; the recorded
+                    // Add comes first in the action list.
+                    if (model.AddElement(merged.ParentId, merged, false))
                     {
-                        // The merged line is added before the originals are deleted; the recorded
-                        // Add comes first in the action list.
-                        if (model.AddElement(merged.ParentId, merged, false))
-                        {
-                            modelActionInfos.Add(new ModelActionInfo((int)merged.Id, ModelActionType.Add));
-                        }
+                        modelActionInfos.Add(new ModelActionInfo((int)merged.Id, ModelActionType.Add));
                     }
 
                     foreach (Line l in lines) //Delete Lines

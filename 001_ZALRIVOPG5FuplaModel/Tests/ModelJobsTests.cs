@@ -15,7 +15,7 @@ using ZALRIVO.PG5.Fupla.Services.ReportHandling;
 namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 {
 	/// <summary>
-	/// The model jobs M2 (saving), M3/M4 (Base64), M7, M8, M9, M10, M11, M15 and M16, each run the way the editor calls them.
+	/// The model jobs: saving, templates as Base64, editing the tree, geometry and properties, symbols, network labels, copies, page identification and reports, each run the way the editor calls them.
 	/// </summary>
 	[TestFixture]
 	public class ModelJobsTests
@@ -52,7 +52,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M3M4_TemplateBase64_RoundTrip()
+		public void TemplateBase64_RoundTrip()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
@@ -72,7 +72,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M4_TemplateTextEntries_SurviveSaveAndLoad()
+		public void TemplateTextEntries_SurviveSaveAndLoad()
 		{
 			var wrapper = new FuplaModelServiceWrapper();
 			wrapper.NewReport += report => Assert.Fail("Report received : {0}", report.LocalizedMessage);
@@ -86,7 +86,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M2_Save_ConnectorWireTakesTheMediaOfWhatItFeeds()
+		public void Save_ConnectorWireTakesTheMediaOfWhatItFeeds()
 		{
 			var file = new FuplaFile();
 			var block = file.CreateBlock(BlockType.COB, 0, "c");
@@ -118,7 +118,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M7_MoveIntoUnknownContainer_KeepsTheElement()
+		public void MoveIntoUnknownContainer_KeepsTheElement()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
@@ -129,7 +129,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M8_GeometryAndProperties()
+		public void GeometryAndProperties()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			IFuplaDataAccessor file = Build(out block, out page, out box, out conn, out line);
@@ -161,7 +161,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M9_SymbolOfTwoParametersOfABox_StaysInUseWhenOneLetsGo()
+		public void SymbolOfTwoParametersOfABox_StaysInUseWhenOneLetsGo()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
@@ -178,7 +178,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M10_NetworkLabels()
+		public void NetworkLabels()
 		{
 			var file = new FuplaFile();
 			var page = file.CreatePage(40, 20);
@@ -209,7 +209,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M11_DeepCopyAndTemplates()
+		public void DeepCopyAndTemplates()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
@@ -244,7 +244,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M15_PageIdentificationAndContext()
+		public void PageIdentificationAndContext()
 		{
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
@@ -268,7 +268,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M15_PageIdentificationAfterAGroup_ParsesBackToThePage()
+		public void PageIdentificationAfterAGroup_ParsesBackToThePage()
 		{
 			var file = new FuplaModelServiceWrapper().Load<FuplaFile>(Path.Combine(TestConstants.MainTestsDirectory, "GroupedPages.fup"));
 			var pages = file.EnumerateElements<FuplaPage>().Where(page => page.IsNavigable).ToList();
@@ -281,7 +281,7 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
-		public void M16_LoadReport_TranslatedWithFileName()
+		public void LoadReport_TranslatedWithFileName()
 		{
 			string path = Path.Combine(TestConstants.MainTestsDirectory, "JobsBadValues.fup");
 			var reports = new List<Report>();

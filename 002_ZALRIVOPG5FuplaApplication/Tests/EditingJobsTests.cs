@@ -73,7 +73,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     }
 
     /// <summary>
-    /// Job A7: find texts in a diagram and replace them; the caller writes the replacements back.
+    /// Find texts in a diagram and replace them; the caller writes the replacements back.
     /// </summary>
     [TestFixture]
     public class FindReplaceTests : EditingDiagram
@@ -209,7 +209,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     }
 
     /// <summary>
-    /// Job A19: typed symbols are parsed, compared and found in the diagram; address expressions edited.
+    /// Typed symbols are parsed, compared and found in the diagram; address expressions edited.
     /// </summary>
     [TestFixture]
     public class SymbolTests : EditingDiagram

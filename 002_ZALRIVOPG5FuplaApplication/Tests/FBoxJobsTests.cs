@@ -15,7 +15,7 @@ using static ZALRIVO.PG5.Fupla.Application.UnitTests.JobDiagram;
 namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 {
     /// <summary>
-    /// Jobs A1-A3 on diagrams built in code: insert a box into a wire, replace a box in place,
+    /// FBox jobs on diagrams built in code: insert a box into a wire, replace a box in place,
     /// stretch a box; each through the helper a host calls, then the rules it rests on.
     /// </summary>
     [TestFixture]
@@ -27,7 +27,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         private static FBoxType Params(string macro, string inputs, int width = 4) => Type(macro, "In=" + inputs, "Out=Q,Binary,0,0",
             "Width=" + width, "S=R,Register,0", "C=K,Analog,Register+Constant,0", "Adj=T,0,X,Time,Signed,None,0:100,5,,,");
 
-        // ---- A1 insert an FBox into an existing wire
+        // ---- insert an FBox into an existing wire
 
         [Test]
         public void InsertFBoxIntoWire_CutsItToTheNewPinsAndReroutesCrossingLine()
@@ -93,7 +93,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreEqual(GridProcessStatus.CannotRoute, new FBoxInsertHelper(d.File).InsertFBoxInstance(d.NewBox(Gate, 20, 10), d.Page.Id, Log()));
         }
 
-        // ---- A2 replace an FBox in place
+        // ---- replace an FBox in place
 
         [Test]
         public void ReplaceFBox_CopiesParametersMovesWiresToMatchingPinsAndCanRevertTheMigration()
@@ -205,7 +205,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreEqual(8, target.AdjustParams.Values.Last().Value, "a default value is not copied");
         }
 
-        // ---- A3 stretch or shrink an FBox
+        // ---- stretch or shrink an FBox
 
         [Test]
         public void StretchFBox_GrowsPinsAndReroutesTheNetworksItMovedOrCovers()

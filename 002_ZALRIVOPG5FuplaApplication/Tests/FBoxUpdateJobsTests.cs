@@ -15,7 +15,7 @@ using static ZALRIVO.PG5.Fupla.Application.UnitTests.JobDiagram;
 namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 {
     /// <summary>
-    /// Jobs A4-A6, which take a LibraryManager: update boxes to a newer library version (helper,
+    /// The jobs that take a LibraryManager: update boxes to a newer library version (helper,
     /// view model, blacklist file), refresh translated labels, migrate an old diagram.
     /// </summary>
     [TestFixture]
@@ -32,7 +32,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             WriteBlackList(null);
         }
 
-        // ---- A4 update FBoxes to a newer library version
+        // ---- update FBoxes to a newer library version
 
         [Test]
         public void UpdateFBoxes_AsTheUpdateDialogDoes_ReplacesTheOldVersionKeepingWiresAndValues()
@@ -162,7 +162,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.IsTrue(new BlackList().IsConversionAllowed("TIMER", 2, "TIMER", 7), "no file");
         }
 
-        // ---- A5 refresh the translated labels
+        // ---- refresh the translated labels
 
         [Test]
         public void UpdateTranslatedLabels_TakesTheLibraryTextsOnceTheLibrariesAreLoaded()
@@ -184,7 +184,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreEqual("Other", other.GetFBoxType().DisplayName);
         }
 
-        // ---- A6 migrate an old diagram
+        // ---- migrate an old diagram
 
         /// <summary>
         /// Two boxes whose constants use two symbols alike but for their ids (as old diagrams

@@ -17,8 +17,8 @@ using Mode = ZALRIVO.PG5.Fupla.Application.CollisionHandling.OverlappingDetectio
 namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 {
     /// <summary>
-    /// Jobs A8 (page navigation: moves, drops, automatic navigation), A9 (page grouping) and A20
-    /// (block and page descriptions).
+    /// Page navigation (moves, drops, automatic navigation), page grouping, and block and page
+    /// descriptions.
     /// </summary>
     [TestFixture]
     public class PagesTests : EditingDiagram
@@ -167,7 +167,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     }
 
     /// <summary>
-    /// Jobs A10 (collisions, overlaps, free space), A12 (drag one line segment), A17 (probes).
+    /// Collisions, overlaps and free space, dragging one line segment, and probes.
     /// </summary>
     [TestFixture]
     public class PageSpaceTests : EditingDiagram

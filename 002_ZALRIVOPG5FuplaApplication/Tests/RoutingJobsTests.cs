@@ -13,7 +13,7 @@ using static ZALRIVO.PG5.Fupla.Application.UnitTests.JobDiagram;
 namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 {
     /// <summary>
-    /// Routing jobs A11 (move several elements) and A13 (connect points, route new lines).
+    /// Routing jobs: move several elements, connect points and route new lines.
     /// </summary>
     [TestFixture]
     public class RoutingJobsTests
@@ -34,7 +34,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
                 new List<Line>(), actions ?? Log());
         }
 
-        // ---- A11 move several elements
+        // ---- move several elements
 
         [Test]
         public void MoveElements_ShiftsTheBoxReroutesItsWiresAndTheLineItLandsOn()
@@ -105,7 +105,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.IsFalse(MultipleElementsPositionMoveHelper.PrepareElementLists(d.File, new FuplaId[] { 4711 }, new List<IConnectableModelElement>(), new List<IPositionableModelElement>()));
         }
 
-        // ---- A13 connect points
+        // ---- connect points
 
         [Test]
         public void ConnectPoints_RoutesANewLineBetweenTwoFreePins()

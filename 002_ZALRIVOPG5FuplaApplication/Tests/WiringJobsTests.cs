@@ -16,7 +16,7 @@ using Status = ZALRIVO.PG5.Fupla.Application.Helpers.ConnectabilityStatus;
 namespace ZALRIVO.PG5.Fupla.Application.UnitTests
 {
     /// <summary>
-    /// Jobs A14 (connectability rules, unused and side connectors) and A15 (connector and symbol placement).
+    /// Connectability rules, unused and side connectors, and connector and symbol placement.
     /// </summary>
     [TestFixture]
     public class ConnectionTests : EditingDiagram
@@ -123,7 +123,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     }
 
     /// <summary>
-    /// Job A15 on a diagram built in code: a symbol paired with a loose wire end.
+    /// Connector planning on a diagram built in code: a symbol paired with a loose wire end.
     /// </summary>
     [TestFixture]
     public class LooseEndTests
@@ -146,7 +146,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
     }
 
     /// <summary>
-    /// Jobs A16 (delete wires and points, networks split or merged) and A18 (online helper).
+    /// Deleting wires and points, with networks split or merged, and the online helper.
     /// </summary>
     [TestFixture]
     public class NetworkTests : EditingDiagram

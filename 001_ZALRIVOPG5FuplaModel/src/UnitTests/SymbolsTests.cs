@@ -92,11 +92,11 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			Assert.IsTrue(_fupFile.ExistSymbol(symbolName));
 
 			// Set to true when GetOrCreateSymbolId had to create the symbol.
-			bool dummy;	// true is symbol just created new
-			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out dummy);
+			bool created;	// true is symbol just created new
+			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out created);
 
 			Assert.AreNotEqual(symbolId, 0);
-			Assert.IsFalse(dummy);
+			Assert.IsFalse(created);
 
 			var newSymbolInfo = _fupFile.GetSymbolInfo(symbolId);
 			var symbolInfoWithoutAddress = new SymbolInfo(0, symbolName, newSymbolInfo.Scope, newSymbolInfo.Type, newSymbolInfo.AddressExpression, newSymbolInfo.Comment, newSymbolInfo.Tags);
@@ -112,11 +112,11 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			// GetOrCreateSymbolId is expected to report it as newly created.
 			Assert.IsTrue(_fupFile.ExistSymbol(symbolName));
 
-			bool dummy;	// true is symbol just created new
-			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out dummy);
+			bool created;	// true is symbol just created new
+			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out created);
 			
 			Assert.AreNotEqual(symbolId, 0);
-			Assert.IsTrue(dummy);
+			Assert.IsTrue(created);
 
 			var newSymbolInfo = _fupFile.GetSymbolInfo(symbolId);
 			var symbolInfoWithoutAddress = new SymbolInfo(0, symbolName, newSymbolInfo.Scope, newSymbolInfo.Type, newSymbolInfo.AddressExpression, newSymbolInfo.Comment, newSymbolInfo.Tags);
@@ -146,11 +146,11 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 
 			Assert.IsTrue(_fupFile.ExistSymbol(symbolName));
 
-			bool dummy;	// true is symbol just created new
-			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out dummy);
+			bool created;	// true is symbol just created new
+			var symbolId = _fupFile.GetOrCreateSymbolId(symbolName, out created);
 
 			Assert.AreNotEqual(symbolId, 0);
-			Assert.IsFalse(dummy);
+			Assert.IsFalse(created);
 
 			// The symbol is still referenced by the diagram, so DeleteSymbol must refuse and
 			// return false.

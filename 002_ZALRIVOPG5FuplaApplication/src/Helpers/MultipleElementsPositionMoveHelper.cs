@@ -148,8 +148,9 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                             bool rerouteLine = true;
                             // Stretching is tried only for purely horizontal moves (offset.Y ==
                             // 0); any vertical component sends the line to rerouting. A line
-                            // already queued for rerouting is never stretched.
-                            if (offset.Y == 0 && !linesToRoute.Contains(attachedLine.Id) && attachedLine.CanStretchOrShrinkConnectionPointSegment(networkCp, offset))
+                            // already queued for rerouting is never stretched, nor one already
+                            // recorded from its other end: both its ends move, so it is rerouted.
+                            if (offset.Y == 0 && !linesToRoute.Contains(attachedLine.Id) && !movedOriginalLinesConnectionPoints.ContainsKey(attachedLine.Id) && attachedLine.CanStretchOrShrinkConnectionPointSegment(networkCp, offset))
                             {
                                 // This stretched line is only a trial copy for overlap checks. The
                                 // real stretch is redone on the model after the positions have
@@ -196,16 +197,8 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 
                                 if (!rerouteLine)
                                 {
-                                    // A line whose both ends move cannot be stretched from one end only: reroute it
-                                    if (movedOriginalLinesConnectionPoints.ContainsKey(attachedLine.Id))
-                                    {
-                                        rerouteLine = true;
-                                    }
-                                    else
-                                    {
-                                        // No reroute needed, stretch may be done after moving
-                                        movedOriginalLinesConnectionPoints.Add(attachedLine.Id, networkCp);
-                                    }
+                                    // No reroute needed, stretch may be done after moving
+                                    movedOriginalLinesConnectionPoints.Add(attachedLine.Id, networkCp);
                                 }
                             }
                             if (rerouteLine)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ElveRo.PG5.SymbolDB;
 using System.Text.RegularExpressions;
-using System.Text;
 using System.Linq;
 using ZALRIVO.PG5.Fupla.Model.Core;
 using ZALRIVO.PG5.Fupla.Services;
@@ -371,30 +370,14 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             else
             {
                 // if we search a string and this string shall be found as standalone only,
-                // string must be encapsulated in "\b". The reserved chars of Regex in it are
-                // escaped first, so it is matched as plain text.
+                // string must be encapsulated in "\b". It is escaped first, so it is matched
+                // as plain text.
                 if (Options.WholeWord)
-                    _regstr = string.Format(@"\b{0}\b", replaceReservedChars(Options.SearchString));
+                    _regstr = string.Format(@"\b{0}\b", Regex.Escape(Options.SearchString));
                 else
-                    _regstr = string.Format(@"{0}", replaceReservedChars(Options.SearchString));
+                    _regstr = string.Format(@"{0}", Regex.Escape(Options.SearchString));
             }
             return SearchError.Ok;
-        }
-
-        private string replaceReservedChars(string s)
-        {
-            // Only these characters are escaped. They are the regex syntax characters, so the
-            // search string is matched as plain text.
-            char[] charlist = { '*', '?', '+', '[', ']', '\\', '(', ')', '.', '^', '$', '|', '{', '}', '#' };
-            StringBuilder sb = new StringBuilder();
-
-            for (int i = 0; i < s.Length; i++)
-            {
-                if (charlist.Contains(s[i]))
-                    sb.Append(@"\");
-                sb.Append(s[i]);
-            }
-            return sb.ToString();
         }
 
         /// <summary>

@@ -184,7 +184,8 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         public void Placement_FindsWhatIsInTheWayAndFreeSpace()
         {
             var locator = new FuplaElementLocator(Page("Main"));
-            CollectionAssert.AreEqual(new[] { Box("AND 1") }, FuplaElementLocator.EnumerateOverlapsOnPlacement(File, Page("Main").Id, _overAnd1, _layer));
+            CollectionAssert.AreEqual(new IModelElement[] { Box("AND 1"), LineAt(Page("Main"), 4, 5, 10, 5) }, // the wire into A too
+                FuplaElementLocator.EnumerateOverlapsOnPlacement(File, Page("Main").Id, _overAnd1, _layer));
             Assert.AreEqual(new Rect(8, 0, 4, 4), locator.FindNearestFreeRect(_overAnd1, _layer));
             Rect free = locator.FindFreeRect(new Size(4, 4), _layer);
             Assert.IsTrue(free.Width >= 6 && free.Height >= 6); // with a grid of margin around
@@ -202,7 +203,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         {
             Rect touchingAnd1 = new Rect(14, 6, 3, 3), acrossWire = new Rect(16, 4, 2, 2);
             CollectionAssert.AreEqual(new[] { Box("AND 1") }, Overlaps(touchingAnd1, Mode.OverlappingPoint));
-            Assert.IsEmpty(Overlaps(touchingAnd1, Mode.OverlappingBorder));
+            CollectionAssert.AreEqual(new[] { Box("AND 1") }, Overlaps(touchingAnd1, Mode.OverlappingBorder)); // along its border
             Assert.IsEmpty(Overlaps(touchingAnd1, Mode.OverlappingAreas));
             Assert.IsTrue(Overlaps(acrossWire, Mode.OverlappingPoint).Any(e => e is Line));
             Assert.IsFalse(Overlaps(acrossWire, Mode.OverlappingAreas).Any(e => e is Line));
@@ -254,6 +255,15 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
                 Assert.AreSame(z, LineAt(Page("Wires"), 6, 23, 24, 27));
                 Assert.AreEqual(1, File.GetElement<Network>(z.NetworkId).EnumerateChildElements<Line>().Count());
             }
+
+            var diagram = new JobDiagram(); // onto another network's wire at x 12
+            diagram.Track(12, 17, 12, 29);
+            Network network = diagram.Net();
+            Line u = diagram.Wire(network, diagram.Point(network, 24, 20), diagram.Point(network, 24, 26), new Point(19, 20), new Point(19, 26));
+            ItemId segmentId, movedSegmentId;
+            Assert.AreEqual(MoveDirection.Horizontal, LineSegmentMoveHelper.GetPossibleMoveDirection(u, new Point(19, 23), out segmentId));
+            FuplaId uMovedId;
+            Assert.IsFalse(LineSegmentMoveHelper.MoveLineSegment(diagram.File, u.Id, segmentId, new Point(19, 23), -7, JobDiagram.Log(), out uMovedId, out movedSegmentId));
         }
 
         private Probe CreateProbe(string box, int x, int y, out FuplaId containerId)

@@ -4,7 +4,8 @@ namespace ZALRIVO.PG5.Fupla.Services.BasicTypes
 {
     /// <summary>
     /// A rectangle on the page grid. Zero-width or zero-height rectangles (line segments) are
-    /// ordinary values: IsEmpty tells a rectangle without area, IsNull one whose values are all 0.
+    /// ordinary values: IsEmpty tells a rectangle without extent (a single point, or nothing),
+    /// IsNull one whose values are all 0.
     /// </summary>
     public struct Rect
     {
@@ -39,11 +40,11 @@ namespace ZALRIVO.PG5.Fupla.Services.BasicTypes
         public Size Size { get { return new Size( Width, Height ); } }
 
         /// <summary>
-        /// True when the rectangle has no area.
+        /// True when the rectangle has no extent: neither width nor height, a single point.
         /// </summary>
         public bool IsEmpty()
         {
-            return Width <= 0 || Height <= 0;
+            return Width <= 0 && Height <= 0;
         }
 
         /// <summary>

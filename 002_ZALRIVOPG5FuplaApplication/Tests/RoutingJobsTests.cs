@@ -126,6 +126,20 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         }
 
         [Test]
+        public void ConnectPoints_RoutesPastAProbeOnTheOutput()
+        {
+            var d = new JobDiagram();
+            var src = d.Box(Gate, 5, 10);
+            var dst = d.Box(Gate, 40, 20);
+            FuplaId containerId;
+            var probe = ProbeInstanciationHelper.CreateProbe(d.File, src.Id, Out(src).Position, Services.ProbeFileValues.DisplayFormat.Signed, 2, out containerId);
+            Assert.IsTrue(d.File.AddElement(containerId, probe, true));
+
+            Assert.IsTrue(Connect(d, Part(d, src.Id, Out(src).Position), Part(d, dst.Id, In(dst).Position)));
+            Assert.IsTrue(d.IsWired(Out(src), In(dst)));
+        }
+
+        [Test]
         public void ConnectPoints_BranchesFromAWireIntoAnotherNetworkAndStartsFromAFreeSpot()
         {
             var d = new JobDiagram();

@@ -168,8 +168,8 @@ namespace ZALRIVO.PG5.Fupla.Router
         }
 
         /// <summary>
-        /// The grid of the page with the element bodies blocked and the lines as wires, leaving out
-        /// the given lines and the anchor points of the given networks.
+        /// The grid of the page with the element bodies of the first collision layer blocked and the
+        /// lines as wires, leaving out the given lines and the anchor points of the given networks.
         /// </summary>
         private RoutingGrid buildGrid(ICollection<Line> ignoredLines, ICollection<int> ignoredNetworkIds)
         {
@@ -177,7 +177,7 @@ namespace ZALRIVO.PG5.Fupla.Router
             foreach (ISurfaceModelElement element in _page.EnumerateElements<ISurfaceModelElement>())
             {
                 var anchor = element as AnchorPoint;
-                if (anchor != null && ignoredNetworkIds.Contains(anchor.NetworkId))
+                if (element.Layer != CollisionLayer.Layer0 || anchor != null && ignoredNetworkIds.Contains(anchor.NetworkId))
                 {
                     continue;
                 }

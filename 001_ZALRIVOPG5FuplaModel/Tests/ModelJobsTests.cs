@@ -86,6 +86,17 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 		}
 
 		[Test]
+		public void TemplateConstant_LoadsBackAsConstant()
+		{
+			var wrapper = new FuplaModelServiceWrapper();
+			string text = File.ReadAllText(Path.Combine(TestConstants.MainTestsDirectory, "Template_withTextDb.fxp"))
+				.Replace("6\tLocal\tAnlage.Meldung\tBitMarker\t1200\t1", "6\tLocal\tLimit\tCONST\t100\t1");
+			TemplateFile template = wrapper.LoadTemplateFromBase64String(System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)));
+
+			Assert.AreEqual(SymbolMediaType.Constant, template.EnumerateUsedSymbols().Single(symbol => symbol.Name == "Limit").MediaType);
+		}
+
+		[Test]
 		public void Save_ConnectorWireTakesTheMediaOfWhatItFeeds()
 		{
 			var file = new FuplaFile();

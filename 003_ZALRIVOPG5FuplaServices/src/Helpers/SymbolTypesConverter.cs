@@ -7,14 +7,15 @@ namespace ZALRIVO.PG5.Fupla.Services.Helpers
     /// <summary>
     /// Converts between the symbol database's texts and ids (type names, scope ids, block types)
     /// and the Fupla enums, and between symbol and network media types. A symbol type is written
-    /// as its resource letter (I, O, F, R, K, X, DB) where it has one, else as its media name.
+    /// as its resource letter (I, O, F, R, K, X, DB) where it has one, else as its media name;
+    /// CONST, the type templates give constants, is read as Constant too.
     /// </summary>
     public static class SymbolTypesConverter
     {
         private static readonly Dictionary<string, SymbolMediaType> _typeLetters = new Dictionary<string, SymbolMediaType> {
             { "I", SymbolMediaType.BitInput }, { "O", SymbolMediaType.BitOutput }, { "F", SymbolMediaType.BitMarker },
             { "R", SymbolMediaType.Register }, { "K", SymbolMediaType.Constant }, { "X", SymbolMediaType.TextDb },
-            { "DB", SymbolMediaType.IntTableDb } };
+            { "DB", SymbolMediaType.IntTableDb }, { "CONST", SymbolMediaType.Constant } };
 
         private static readonly SymbolMediaType[] _binaryMedia = {
             SymbolMediaType.BitInput, SymbolMediaType.BitOutput, SymbolMediaType.BitMarker, SymbolMediaType.BOOL,

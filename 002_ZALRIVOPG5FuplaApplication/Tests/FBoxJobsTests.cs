@@ -229,6 +229,19 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         }
 
         [Test]
+        public void StretchFBox_KeepsUnlabelledPinsNamelessAndOneRowApart()
+        {
+            var d = new JobDiagram();
+            var box = d.Box(Type("AND", "In=,Binary,1,0", "Out=Q,Binary,0,0", "Width=4", "Stretch=0,7,1,1"), 30, 10);
+
+            Assert.AreEqual(GridProcessStatus.Success, FBoxStretchHelper.StretchFBox(d.File, box, 2, Log()));
+
+            var inputs = box.ConnectionPoints.EnumerateElements<InputConnectionPoint>().ToList();
+            CollectionAssert.AreEqual(new[] { 11, 12, 13, 14 }, inputs.Select(input => input.Position.Y));
+            CollectionAssert.AreEqual(new[] { "", "", "", "" }, inputs.Select(input => input.Name));
+        }
+
+        [Test]
         public void StretchFBox_ShrinkDropsTheWiresOfLostPins()
         {
             var d = new JobDiagram();

@@ -142,10 +142,11 @@ namespace ZALRIVO.PG5.Fupla.Libraries
         /// <summary>
         /// The name of pin stretchIndex of an I/O: a stretched I/O's label with the index in place
         /// of its '$' or after it, as many digits as maxStretch ("X$": "X0" to "X7", or "X00" to "X15").
+        /// A pin without a label keeps an empty name.
         /// </summary>
         public static string GetIoLabelName(FBoxIo io, int maxStretch, int stretchIndex)
         {
-            if (!io.Stretched)
+            if (!io.Stretched || io.Label.Length == 0)
                 return io.Label;
             string number = stretchIndex.ToString(CultureInfo.InvariantCulture).PadLeft(Math.Max(maxStretch, 0).ToString().Length, '0');
             int dollar = io.Label.IndexOf('$');

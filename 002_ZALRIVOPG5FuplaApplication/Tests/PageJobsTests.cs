@@ -53,7 +53,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         {
             FuplaBlock cob = AddBlock(BlockType.COB, "0");
             FuplaPage first = AddPage(cob, "P0"), grouped = AddPage(cob, "P1", PageType.MacroContainer), hidden = AddPage(cob, "P2", PageType.Invisible);
-            FuplaBlock xob16 = AddBlock(BlockType.Function, "16"), cob1 = AddBlock(BlockType.COB, "1");
+            FuplaBlock xob16 = AddBlock(BlockType.XOB, "16"), cob1 = AddBlock(BlockType.COB, "1");
             AddBlock(BlockType.COB, "2");
             var nav = new PageNavigationModel(_model);
 

@@ -166,7 +166,6 @@ namespace ZALRIVO.PG5.Fupla.Services
         FB,
         PB,
         XOB,
-        Function,
         Interrupt,
         Page,
         Staircase,

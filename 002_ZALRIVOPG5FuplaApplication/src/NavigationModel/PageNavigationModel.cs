@@ -363,7 +363,7 @@ namespace ZALRIVO.PG5.Fupla.Application.NavigationModel
                 return false;
             }
 
-            // A drop is refused if either side is a Function block with expression "16". This rule
+            // A drop is refused if either side is an XOB 16 block. This rule
             // is checked last, after the page and type rules.
             return !this.isXOB16Block(draggedItemElement) && !this.isXOB16Block(mouseOverItemElement);
         }
@@ -414,7 +414,7 @@ namespace ZALRIVO.PG5.Fupla.Application.NavigationModel
 
             IModelElement otherBlockElement = this._blocksList[otherBlockIndex].Element;
             // A move is refused when either this block or the neighbour it would swap with is a
-            // Function block with expression "16".
+            // XOB 16 block.
             return !this.isXOB16Block(otherBlockElement) && !this.isXOB16Block(blockElement);
         }
 
@@ -426,7 +426,7 @@ namespace ZALRIVO.PG5.Fupla.Application.NavigationModel
                 return false;
             }
 
-            return block.Type == BlockType.Function && block.Expression == "16";
+            return block.Type == BlockType.XOB && block.Expression == "16";
         }
 
         /// <summary>

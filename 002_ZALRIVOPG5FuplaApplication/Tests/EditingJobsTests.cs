@@ -191,6 +191,23 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         }
 
         [Test]
+        public void FindInAdjust_FindsTheSettingOnEachBoxOfTheMacroOnceFromTheFirst()
+        {
+            FindHelper find = Finder("5", In.FBoxAdjustValue);
+            Assert.AreEqual(SearchError.Ok, find.FindInFile());
+            find.GetNextResult();
+            find.GetNextResult();
+            find.Clear();
+            FBox and1 = Box("AND 1");
+            int itemId = (int)and1.AdjustParams.Keys.Single(), tag = (int)FindHelper.CoreValues[In.FBoxAdjustValue];
+
+            Assert.AreEqual(SearchError.Ok, find.FindInAdjust((int)and1.Id, itemId, tag));
+            Assert.AreEqual((int)and1.Id, (int)find.GetNextResult().FieldPos.FuplaId);
+            find.FindInAdjust((int)and1.Id, itemId, tag);
+            Assert.AreEqual(2, find.HitCount()); // AND 1 and AND 2
+        }
+
+        [Test]
         public void ValidateProperty_RefusesFieldsThatCannotBeSetOrHaveChanged()
         {
             FindHelper find = Finder("and", In.FBoxTitle);

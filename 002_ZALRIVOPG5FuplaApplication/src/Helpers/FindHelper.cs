@@ -194,9 +194,10 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
         /// </summary>
         public SearchError FindInAdjust(int fuplaid, int itemid, int coretag)
         {
-            // This search does not go through initSearch, so the search options are not checked
-            // and the cursor is not reset.
+            // This search does not go through initSearch, so the search options are not checked;
+            // the cursor is reset as initSearch does.
             _findInElements.Clear();
+            _position = -1;
             
             FBox elem = Model.GetElement<FBox>((FuplaId)fuplaid);
             if (elem == null)
@@ -226,7 +227,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 
                         if (val != null)
                         {
-                            if (_hitList.FirstOrDefault(p => (FuplaId)p.FieldPos.FuplaId == item.Id && p.FieldPos.ItemId == itemid && p.FieldPos.Pos == FindOptions.FindIn.FBoxAdjustValue) == null)
+                            if (_hitList.FirstOrDefault(p => (FuplaId)p.FieldPos.FuplaId == item.Id && p.FieldPos.ItemId == (int)adjparam.ItemId && p.FieldPos.Pos == FindOptions.FindIn.FBoxAdjustValue) == null)
                                 _hitList.Add(new HitPosition((int)item.Id, (int)adjparam.ItemId, FindOptions.FindIn.FBoxAdjustValue, val, ""));
                         }
                     }

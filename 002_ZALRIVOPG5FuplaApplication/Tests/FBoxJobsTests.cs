@@ -189,16 +189,16 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
         public void CopyPasteParams_CopyWhatMatchesAndTellWhatDidNot()
         {
             var d = new JobDiagram();
-            var source = d.NewBox(Type("S", "S=R,Register,0;W,Register,0", "C=K,Analog,Register,0;k,Analog,Register,0", "Adj=T,0,X,Time,Signed,None,0:100,5,,,;U,0,X,Unit,Signed,None,0:100,5,,,"), 0, 0);
-            var target = d.NewBox(Type("T", "S=R,Register,0", "C=K,Analog,Register,0;K2,Analog,Register,0", "Adj=T,0,X,Time,Signed,None,0:100,7,,,;U,0,X,Unit,Signed,None,0:100,8,,,"), 0, 0);
+            var source = d.NewBox(Type("S", "S=R,Register,0;W,Register,0", "C=Lim,Analog,Register,0;k,Analog,Register,0", "Adj=T,0,X,Time,Signed,None,0:100,5,,,;U,0,X,Unit,Signed,None,0:100,5,,,"), 0, 0);
+            var target = d.NewBox(Type("T", "S=R,Register,0", "C=LIM,Analog,Register,0;K2,Analog,Register,0", "Adj=T,0,X,Time,Signed,None,0:100,7,,,;U,0,X,Unit,Signed,None,0:100,8,,,"), 0, 0);
             source.StaticParams.Values.First(p => p.Label == "R").SetSymbolId(5);
-            source.ConstantParams.Values.First(p => p.Label == "K").SetSymbolId(6);
+            source.ConstantParams.Values.First(p => p.Label == "Lim").SetSymbolId(6);
             source.ConstantParams.Values.First(p => p.Label == "k").SetSymbolId(7);
             source.AdjustParams.Values.First(p => p.GetAdjustDefinition().Label == "T").Value = 42;
 
             Assert.IsFalse(FBoxReplacementHelper.CopyPasteStaticParams(source, target, false), "W has no target");
             Assert.AreEqual(5, target.StaticParams.Values.Single().SymbolId);
-            Assert.IsFalse(FBoxReplacementHelper.CopyPasteConstantParams(source, target, true), "k is not K");
+            Assert.IsFalse(FBoxReplacementHelper.CopyPasteConstantParams(source, target, true), "k has no target");
             Assert.AreEqual(6, target.ConstantParams.Values.First().SymbolId);
             Assert.IsTrue(FBoxReplacementHelper.CopyPasteAdjustParams(source, target, true));
             Assert.AreEqual(42, target.AdjustParams.Values.First().Value);

@@ -379,9 +379,7 @@ namespace ZALRIVO.PG5.Fupla.Application.FBoxProcess.Replacement
 
             foreach (var constPrm in source.ConstantParams.Values)
             {
-                // Unlike the other copies, constant labels are compared case-sensitively. Labels
-                // that differ only in case count as a mismatch.
-                var targetConstPrm = target.ConstantParams.Values.FirstOrDefault(cst => cst.Label.Equals(constPrm.Label));
+                var targetConstPrm = target.ConstantParams.Values.FirstOrDefault(cst => cst.Label.Equals(constPrm.Label, StringComparison.OrdinalIgnoreCase));
 
                 if (targetConstPrm == null)
                 {

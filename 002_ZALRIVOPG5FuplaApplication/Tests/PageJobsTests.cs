@@ -155,6 +155,7 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreEqual("Block COB COB_0", BlockHelper.GetPositionDescription(File, cob));
             Assert.AreEqual("Page 2 of 2 (40 x 40)", BlockHelper.GetPageDescription(File, Page("Wires").Id));
             Assert.AreEqual((int)Page("Wires").Id, BlockHelper.GetPageFromIndex(File, cob, 1));
+            Assert.AreEqual(-1, BlockHelper.GetPageFromIndex(File, cob, -1));
             Assert.AreEqual(2, BlockHelper.GetPageCount(File, cob));
 
             Assert.AreEqual("TR 3", BlockHelper.GetBlockDescription(AddBlock(BlockType.TimeSwitch, "3")));

@@ -93,12 +93,11 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
             if (block == null)
                 return -1;
             var pages = block.EnumerateElements<FuplaPage>().ToList();
-            // Only the upper bound is checked; a negative pageIndex is passed straight to the list
-            // indexer. Index 0 is the first page in enumeration order.
-            if (pageIndex >= pages.Count)
+            // Index 0 is the first page in enumeration order.
+            if (pageIndex < 0 || pageIndex >= pages.Count)
                 return -1;
             // Returns the page's id, not the page, so callers can look it up again in the model;
-            // -1 means no block or index past the last page.
+            // -1 means no block or an index outside the pages.
             return pages[pageIndex].Id;
         }
 

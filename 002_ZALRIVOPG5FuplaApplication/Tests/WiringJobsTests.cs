@@ -183,7 +183,8 @@ namespace ZALRIVO.PG5.Fupla.Application.UnitTests
             Assert.AreNotEqual(h.Id, Pin("AND 9", "A").NetworkId);
             CollectionAssert.AreEqual(new[] { "12,15 20,15", "6,15 12,15" }, Lines("AND 7", "Q"));
             CollectionAssert.AreEqual(new[] { "12,21 20,21", "12,21 6,21" }, Lines("AND 9", "A"));
-            Assert.AreEqual(3, _actions.OfType<MoveActionInfo>().Count()); // two lines and the lower junction
+            Assert.AreEqual(4, _actions.OfType<MoveActionInfo>().Count()); // two lines, the lower junction and the loose end
+            Assert.AreEqual(Pin("AND 9", "A").NetworkId, Page("Wires").EnumerateElements<ConstructionPoint>().Single().ParentId);
         }
 
         [Test]

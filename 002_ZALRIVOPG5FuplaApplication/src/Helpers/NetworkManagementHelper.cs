@@ -214,7 +214,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
 
         /// <summary>
         /// Recursive depth-first walk; HashSet.Add returning false stops revisiting lines, so
-        /// cycles end. Network ends and construction points are boundaries and are not crossed.
+        /// cycles end. Network ends are boundaries and are not crossed.
         /// </summary>
         private static void CollectNetworkElementIds(ConnectionPoint from, ISet<FuplaId> elementIds)
         {
@@ -224,7 +224,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Helpers
                 {
                     ConnectionPoint nextPoint = (from == element.ConnectionStart) ? element.ConnectionEnd : element.ConnectionStart;
                     
-                    if (!nextPoint.IsNetworkEnd && !nextPoint.IsConstructionPoint)
+                    if (!nextPoint.IsNetworkEnd)
                     {
                         elementIds.Add(nextPoint.Owner.Id);
                         CollectNetworkElementIds(nextPoint, elementIds);

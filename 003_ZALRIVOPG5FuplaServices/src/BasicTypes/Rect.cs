@@ -40,7 +40,7 @@ namespace ZALRIVO.PG5.Fupla.Services.BasicTypes
         public Size Size { get { return new Size( Width, Height ); } }
 
         /// <summary>
-        /// True when the rectangle has no extent: neither width nor height, a single point.
+        /// True when the rectangle has no extent: neither width nor height (a single point, or nothing).
         /// </summary>
         public bool IsEmpty()
         {

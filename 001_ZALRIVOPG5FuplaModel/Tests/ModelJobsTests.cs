@@ -225,7 +225,11 @@ namespace ZALRIVO.PG5.Fupla.Model.UnitTests
 			FuplaBlock block; FuplaPage page; FBox box; Connector conn; Line line;
 			var file = Build(out block, out page, out box, out conn, out line);
 
+			// A copy taken while the page's events are suspended has its own events mode, and emits.
+			page.EnableEvents(EventsMode.Suspend);
 			var copy = (FuplaPage)page.DeepCopy(new DeepCopyContext(MacroIdAllocationStrategy.DefaultNew, file));
+			Assert.AreEqual(EventsMode.Emit, copy.EnableEvents(EventsMode.Emit));
+			Assert.AreEqual(EventsMode.Suspend, page.EnableEvents(EventsMode.Emit));
 			var sourceIds = page.EnumerateElements<IModelElement>().Select(elt => (int)elt.Id).ToList();
 			Assert.AreEqual(sourceIds.Count, copy.EnumerateElements<IModelElement>().Count());
 			Assert.IsFalse(copy.EnumerateElements<IModelElement>().Any(elt => sourceIds.Contains(elt.Id) || elt.Id == page.Id));

@@ -576,8 +576,8 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
 
             // Remove event managing
             containerCopy.AddedContainerElementsEvent = null;
-            // The shallow copy must not keep this container's subscribers or buffers. Otherwise
-            // events from the copy would reach listeners of the original.
+            // The shallow copy must not keep this container's subscribers, buffers or events mode.
+            // Otherwise events from the copy would reach listeners of the original.
             containerCopy.DeletedContainerElementsEvent = null;
             containerCopy.AddedElements = null;
             containerCopy.DeletedElements = null;
@@ -590,6 +590,7 @@ namespace ZALRIVO.PG5.Fupla.Model.Core
             containerCopy._movedElements = null;
             containerCopy._movedEltsPosition = null;
             containerCopy._changedDisplayableElements = null;
+            containerCopy.eventsModeStack = new Stack<EventsMode>();
 
             // Create new child element collection
             containerCopy._childElements = new ModelElementCollection();

@@ -95,9 +95,9 @@ namespace ZALRIVO.PG5.Fupla.Application.Migration
 		private void eliminateDuplicatedSymbols()
 		{
 			List<ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo> list = ((ZALRIVO.PG5.Fupla.Model.Core.ISymbolsHandler)model).EnumerateUsedSymbols().ToList();
-			// Symbols are grouped by a combined hash of name, normalized type and address
-			// expression. Only groups with more than one entry count as duplicates.
-			List<IGrouping<int, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo>> list2 = list.GroupBy((ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo sym) => (sym.Name.GetHashCode() * 397 ^ normalizeType(sym).GetHashCode()) * 397 ^ sym.AddressExpression.GetHashCode()).Where((IGrouping<int, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo> grp) => grp.Count() > 1).ToList();
+			// Symbols are grouped by name, normalized type and address expression. Only groups
+			// with more than one entry count as duplicates.
+			List<IGrouping<Tuple<string, string, string>, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo>> list2 = list.GroupBy((ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo sym) => Tuple.Create(sym.Name, normalizeType(sym), sym.AddressExpression)).Where((IGrouping<Tuple<string, string, string>, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo> grp) => grp.Count() > 1).ToList();
 			// With no duplicates, the model and its event mode stay untouched.
 			if (!list2.Any())
 			{
@@ -106,7 +106,7 @@ namespace ZALRIVO.PG5.Fupla.Application.Migration
 			// Maps a duplicate Id to the surviving Id. Model events are locked around the bulk Id
 			// update and re-enabled afterwards.
 			Dictionary<int, int> dictionary = new Dictionary<int, int>();
-			foreach (IGrouping<int, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo> item in list2)
+			foreach (IGrouping<Tuple<string, string, string>, ZALRIVO.PG5.Fupla.Model.Core.SymbolInfo> item in list2)
 			{
 				// The first symbol in each group is kept, and every later one is mapped from its
 				// Id to the kept Id.
